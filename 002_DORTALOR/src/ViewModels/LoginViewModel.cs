@@ -11,7 +11,7 @@ using FirstFloor.ModernUI.Presentation;
 using DORTALOR.Settings;
 using DORTALOR.Views;
 using System.Windows;
-using static Constants;
+using static DORTALOR.Constants;
 
 namespace DORTALOR.ViewModels
 {

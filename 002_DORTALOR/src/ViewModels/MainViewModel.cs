@@ -25,7 +25,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using System.IO;
-using static Constants;
+using static DORTALOR.Constants;
 using DORTALOR.Settings;
 using System.Configuration.Internal;
 using DORTALOR.ViewModels;

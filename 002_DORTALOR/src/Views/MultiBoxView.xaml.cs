@@ -19,7 +19,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MULTIBOXSTATUS = Constants.MULTIBOXSTATUS;
+using MULTIBOXSTATUS = DORTALOR.Constants.MULTIBOXSTATUS;
 
 namespace DORTALOR.Views
 {

@@ -1,0 +1,6 @@
+namespace StoreServer;
+
+public static class FileHost
+{
+    public static void Map(WebApplication app) { }
+}

@@ -1,0 +1,6 @@
+namespace StoreServer;
+
+public static class StoreApi
+{
+    public static void Map(WebApplication app) { }
+}
