@@ -1,0 +1,110 @@
+/*
+ * Stand-in for FirstFloor.ModernUI (ModernUI.WPF, not served here): a content control that shows the
+ * page of a relative URI. Setting Source loads the page (once; later visits reuse it), asks the old
+ * page through OnNavigatingFrom whether it may leave, then calls OnNavigatedFrom and OnNavigatedTo
+ * and, for a URI with a #fragment, OnFragmentNavigation. Left pages go on the history stack that
+ * BrowseBack pops; GoToPage navigates to the command's URI.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using FirstFloor.ModernUI.Windows.Navigation;
+
+namespace FirstFloor.ModernUI.Windows.Controls;
+
+public class ModernFrame : ContentControl
+{
+    public static readonly DependencyProperty SourceProperty = DependencyProperty.Register(nameof(Source), typeof(Uri), typeof(ModernFrame),
+        new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (o, e) => ((ModernFrame)o).OnSourceChanged((Uri)e.OldValue, (Uri)e.NewValue)));
+
+    private readonly Stack<Uri> history = new();
+    private readonly Dictionary<Uri, object> pages = new();
+    private NavigationType navigationType = NavigationType.New;
+    private bool reverting;
+
+    public ModernFrame()
+    {
+        CommandBindings.Add(new CommandBinding(NavigationCommands.BrowseBack, (s, e) => GoBack(), (s, e) => e.CanExecute = history.Count > 0));
+        CommandBindings.Add(new CommandBinding(NavigationCommands.GoToPage, (s, e) => Source = e.Parameter as Uri ?? new Uri(e.Parameter.ToString(), UriKind.RelativeOrAbsolute)));
+    }
+
+    public Uri Source
+    {
+        get => (Uri)GetValue(SourceProperty);
+        set => SetValue(SourceProperty, value);
+    }
+
+    private void GoBack()
+    {
+        navigationType = NavigationType.Back;
+        try
+        {
+            Source = history.Peek();
+        }
+        finally
+        {
+            navigationType = NavigationType.New;
+        }
+    }
+
+    private void OnSourceChanged(Uri oldSource, Uri newSource)
+    {
+        if (reverting)
+        {
+            return;
+        }
+        string[] parts = newSource?.OriginalString.Split('#', 2);
+        Uri page = parts == null ? null : new Uri(parts[0], UriKind.RelativeOrAbsolute);
+        string fragment = parts?.Length > 1 ? parts[1] : null;
+        NavigationType type = navigationType;
+
+        if (oldSource != null && page != null && page.OriginalString == oldSource.OriginalString.Split('#')[0])
+        {
+            if (fragment != null && Content is IContent same)
+            {
+                same.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = fragment });
+            }
+            return;
+        }
+
+        if (Content is IContent oldContent)
+        {
+            var args = new NavigatingCancelEventArgs { Frame = this, Source = newSource, NavigationType = type };
+            oldContent.OnNavigatingFrom(args);
+            if (args.Cancel)
+            {
+                reverting = true;
+                Source = oldSource;
+                reverting = false;
+                return;
+            }
+        }
+
+        if (type == NavigationType.Back)
+        {
+            history.Pop();
+        }
+        else if (oldSource != null)
+        {
+            history.Push(oldSource);
+        }
+
+        object left = Content;
+        if (page != null && !pages.ContainsKey(page))
+        {
+            pages[page] = Application.LoadComponent(page);
+        }
+        Content = page == null ? null : pages[page];
+
+        var navigated = new NavigationEventArgs { Frame = this, Source = newSource, NavigationType = type };
+        (left as IContent)?.OnNavigatedFrom(navigated);
+        if (Content is IContent newContent)
+        {
+            newContent.OnNavigatedTo(navigated);
+            if (fragment != null)
+            {
+                newContent.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = fragment });
+            }
+        }
+    }
+}
