@@ -1,7 +1,6 @@
 using FirstFloor.ModernUI.Presentation;
 using DORTALOR.Api.Model;
 using DORTALOR.GUI.Helpers;
-using DORTALOR.Helpers.Algorithms;
 using Newtonsoft.Json;
 using NLog;
 using System.Collections.Concurrent;
@@ -26,7 +25,7 @@ namespace DORTALOR.Helpers
 
         private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { MaxConnectionsPerServer = 25, UseProxy = false, AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate }) { Timeout = TimeSpan.FromSeconds(5) };
 
-        private string[] baseUrls = { "https://cdn.updates.example/", "https://updater.updates.example/" };
+        private string[] baseUrls = Constants.StubUrl != null ? [Constants.StubUrl.TrimEnd('/') + "/"] : ["https://cdn.updates.example/", "https://updater.updates.example/"];
 
         private string[] updateFolders = { "GUI", "LuaMods", "MinionFiles", "Navigation" };
 
@@ -255,7 +254,7 @@ namespace DORTALOR.Helpers
         /// </summary>
         public void Quit()
         {
-            consoleMgr.EndProcess();
+            consoleMgr?.EndProcess();
         }
 
         #region properties

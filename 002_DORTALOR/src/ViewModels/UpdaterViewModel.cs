@@ -66,6 +66,7 @@ public partial class UpdaterViewModel : ObservableObject
     {
         _storeViewModel = storeViewModel;
         _launcherViewModel = launcherViewModel;
+        UpdateHelper.Updater = this;
     }
     #endregion Constructors
 
@@ -526,7 +527,7 @@ public partial class UpdaterViewModel : ObservableObject
         // If DownloadFilesAsync throws, the flag stays false, so the next UpdateBotFilesAsync
         // clears all hashes and compares every file again.
         DortaLorSettings.Instance.UpdateWasSuccesfull = false;
-        await UpdateHelper.DownloadFilesAsync(ul.ChangedFiles.Where(f => f.Ignore == false).ToList(), fullpath);
+        await UpdateHelper.DownloadFilesAsync(ul.ChangedFiles.Where(f => f.Ignore == false).ToList(), patchUrl, fullpath);
         DortaLorSettings.Instance.UpdateWasSuccesfull = true;
     }
 
