@@ -41,11 +41,11 @@ public class ModernDialog : Window
 
     public Button OkButton => okButton ??= CreateButton("OK", (s, e) => DialogResult = true, isDefault: true);
 
-    public Button CancelButton => cancelButton ??= CreateButton("Cancel", (s, e) => DialogResult = false, isCancel: true);
+    public Button CancelButton => cancelButton ??= CreateButton("Cancel", (s, e) => DialogResult = false);
 
-    private static Button CreateButton(string text, RoutedEventHandler click, bool isDefault = false, bool isCancel = false)
+    private static Button CreateButton(string text, RoutedEventHandler click, bool isDefault = false)
     {
-        var button = new Button { Content = text, MinWidth = 80, Margin = new Thickness(8, 0, 0, 0), IsDefault = isDefault, IsCancel = isCancel };
+        var button = new Button { Content = text, MinWidth = 80, Margin = new Thickness(8, 0, 0, 0), IsDefault = isDefault };
         button.Click += click;
         return button;
     }
