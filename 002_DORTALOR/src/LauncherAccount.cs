@@ -20,7 +20,6 @@ using DORTALOR.Core.Networking.Data;
 using DORTALOR.Helpers;
 using DORTALOR.Settings;
 using DORTALOR.Core;
-using DORTALOR.Helpers.FFXIV;
 using DORTALOR.ViewModels;
 
 using Microsoft.Extensions.DependencyInjection;

@@ -1,11 +1,12 @@
 /*
  * Loads the page, records the newest instance in a static field and starts the account list with
- * nothing selected.
+ * nothing selected. Add and edit open LauncherAccountDetails in a ModernDialog.
  */
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
+using FirstFloor.ModernUI.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using DORTALOR.Helpers;
 using DORTALOR.ViewModels;
@@ -25,6 +26,19 @@ namespace DORTALOR.Views
             InitializeComponent();
             View = this;
             lstAccountList.SelectedIndex = -1;
+        }
+
+        private void btnAddAccount_Click(object sender, RoutedEventArgs e)
+        {
+            new ModernDialog { Title = "Add account", Content = new LauncherAccountDetails(), Buttons = new Button[] { } }.ShowDialog();
+        }
+
+        private void btnEditAccount_Click(object sender, RoutedEventArgs e)
+        {
+            if (lstAccountList.SelectedItem is LauncherAccount acc)
+            {
+                new ModernDialog { Title = "Edit account", Content = new LauncherAccountDetails(acc), Buttons = new Button[] { } }.ShowDialog();
+            }
         }
 
         /// <summary>
