@@ -243,7 +243,8 @@ public partial class LauncherViewModel : ObservableObject
 
     public void StartUDPListenerTask()
     {
-        Task.Run(() => MinionNetwork.Instance.StartAsync(CancellationToken.None));
+        Task.Run(() => MinionNetwork.Instance.StartAsync(CancellationToken.None)).ContinueWith(
+            t => LogManager.GetLogger("Launcher").Error("UDP listener: " + t.Exception?.InnerException?.Message), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public void StopUDPListenerTask()
