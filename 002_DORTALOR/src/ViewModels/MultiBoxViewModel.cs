@@ -477,6 +477,23 @@ namespace DORTALOR.ViewModels
         /// </summary>
         public void LoadProfileList()
         {
+            // Same path expression as LoadProfile, so each name opens the file it was read from.
+            var prefix = Constants.SettingsPath + "\\MBox_";
+            var dir = Path.GetDirectoryName(prefix);
+            if (Directory.Exists(dir))
+            {
+                foreach (var file in Directory.GetFiles(dir).Select(Path.GetFileName).Where(f => f.StartsWith(Path.GetFileName(prefix)) && f.EndsWith(".xml")).Order())
+                {
+                    ProfileList.Add(file[Path.GetFileName(prefix).Length..^4]);
+                }
+            }
+
+            CanEdit = ProfileList.Count > 0;
+            // The view's profile combo binds to CurrentProfile, so opening the page selects and loads it.
+            if (ProfileList.Contains(DORTALOR.Settings.DortaLorSettings.Instance.MultiBoxProfile))
+            {
+                CurrentProfile = DORTALOR.Settings.DortaLorSettings.Instance.MultiBoxProfile;
+            }
         }
 
         /// <summary>
