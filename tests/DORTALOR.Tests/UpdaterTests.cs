@@ -1,0 +1,115 @@
+using DORTALOR.Api.Model;
+using DORTALOR.Helpers;
+using DORTALOR.Settings;
+using DORTALOR.ViewModels;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace DORTALOR.Tests;
+
+/// <summary>
+/// Update checks and installs through MinionToolhelper and UpdaterViewModel, against the file host
+/// stand-in (run on a copy of its data, so a test can publish a change) and the update tool stand-in.
+/// </summary>
+[Collection("Launcher")]
+public class UpdaterTests : IAsyncLifetime
+{
+    private static readonly string[] Folders = ["GUI", "LuaMods", "MinionFiles", "Navigation"];
+    private WebApplication app;
+    private string hostFiles;
+    private readonly string bot = Directory.CreateTempSubdirectory().FullName;
+
+    public async Task InitializeAsync()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data"), "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(root, Path.GetRelativePath(AppContext.BaseDirectory, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        hostFiles = Path.Combine(root, "Data", "files");
+        app = StoreServer.StubServer.Create(["--urls", "http://127.0.0.1:0", "--contentRoot", root]);
+        await app.StartAsync();
+        Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", app.Urls.First());
+        DortaLorSettings.Instance.UpdateWasSuccesfull = true;
+        DortaLorSettings.Instance.DownloadNavGeo = true;
+    }
+
+    public async Task DisposeAsync()
+    {
+        Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", null);
+        await app.StopAsync();
+    }
+
+    private static string[] Listed(List<MinionFile> files) => files.Select(f => $"{f.RootUpdateFolder}/{f.FullPath} {f.Status}").ToArray();
+
+    private MinionProduct Product() => new() { Settings = new ProductSettings { Path = bot } };
+
+    [Fact]
+    public async Task CheckListsChangedMissingAndRemovedFilesAndUpdateClearsThem()
+    {
+        var tool = await MinionToolhelper.CreateAsync();
+        tool.SetBasePath(bot);
+        var (files, _) = await tool.GetAllUpdateFileList();
+        Assert.Equal(new[] { "GUI/main.lua Missing", "LuaMods/Common/init.lua Missing", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Missing" }, Listed(files));
+        await tool.UpdateFiles(files);
+
+        File.WriteAllText(Path.Combine(bot, "GUI", "main.lua"), "edited");
+        File.Delete(Path.Combine(bot, "MinionFiles", "minion.cfg"));
+        File.Delete(Path.Combine(hostFiles, "Navigation", "Maps", "1.nav"));
+        (files, _) = await tool.GetAllUpdateFileList();
+        Assert.Equal(new[] { "GUI/main.lua Changed", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Removed" }, Listed(files));
+
+        await tool.UpdateFiles(files);
+        (files, _) = await tool.GetAllUpdateFileList();
+        Assert.Empty(files);
+        Assert.False(File.Exists(Path.Combine(bot, "Navigation", "Maps", "1.nav")));
+        Assert.Equal(File.ReadAllText(Path.Combine(hostFiles, "GUI", "main.lua")), File.ReadAllText(Path.Combine(bot, "GUI", "main.lua")));
+        tool.Quit();
+    }
+
+    [Fact]
+    public async Task BotFilesInstalledIntoNewFolderMatchHost()
+    {
+        var listed = await new UpdaterViewModel(null, null).UpdateBotFilesAsync(Product());
+
+        Assert.Equal(4, listed.Count);
+        foreach (var file in Folders.SelectMany(f => Directory.GetFiles(Path.Combine(hostFiles, f), "*", SearchOption.AllDirectories)))
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(bot, Path.GetRelativePath(hostFiles, file))));
+    }
+
+    [Fact]
+    public async Task CheckSkipsGeoFilesUnlessNavGeoIsOn()
+    {
+        File.WriteAllText(Path.Combine(hostFiles, "Navigation", "Maps", "1.geo"), "geo");
+        DortaLorSettings.Instance.DownloadNavGeo = false;
+
+        var listed = await new UpdaterViewModel(null, null).UpdateBotFilesAsync(Product(), false);
+
+        Assert.DoesNotContain("Navigation/Maps/1.geo Missing", Listed(listed));
+        Assert.Contains("Navigation/Maps/1.nav Missing", Listed(listed));
+    }
+
+    [Fact]
+    public async Task ToolCrashOnBrokenSavedHashesClearsThatHashForTheNextCheck()
+    {
+        string hash = Path.Combine(bot, "hashes", "GUI.csm");
+        Directory.CreateDirectory(Path.GetDirectoryName(hash));
+        File.WriteAllText(hash, "broken");
+        var vm = new UpdaterViewModel(null, null);
+
+        await vm.UpdateBotFilesAsync(Product(), false);
+
+        Assert.False(File.Exists(hash));
+        Assert.Equal(4, (await vm.UpdateBotFilesAsync(Product(), false)).Count);
+    }
+
+    [Fact]
+    public async Task NoToolHelperWithoutReachableHost()
+    {
+        Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", "http://127.0.0.1:1");
+
+        Assert.Null(await MinionToolhelper.CreateAsync());
+    }
+}
