@@ -101,7 +101,7 @@ namespace SuperSocket.Server
                         logger.LogWarning("No command for a datagram from {From}", result.RemoteEndPoint);
                         continue;
                     }
-                    var command = (IAsyncCommand<TPackage>)ActivatorUtilities.GetServiceOrCreateInstance(services, type);
+                    var command = (IAsyncCommand<TPackage>)Activator.CreateInstance(type);
                     await command.ExecuteAsync(new Session(result.RemoteEndPoint), package, _cts.Token);
                 }
                 catch (Exception ex) when (!_cts.IsCancellationRequested)
