@@ -1,4 +1,3 @@
-using DORTALOR.Networking.Json;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;

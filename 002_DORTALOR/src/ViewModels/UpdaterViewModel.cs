@@ -11,7 +11,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FirstFloor.ModernUI.Windows.Controls;
 using DORTALOR.Api.Model;
-using DORTALOR.Core.Networking.Enums;
 using DORTALOR.Helpers;
 using DORTALOR.Settings;
 using Newtonsoft.Json;
