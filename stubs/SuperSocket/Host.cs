@@ -96,7 +96,7 @@ namespace SuperSocket.Server
                         continue;
                     }
                     var package = services.GetRequiredService<PipelineFilterBase<TPackage>>().Filter(result.Buffer);
-                    if (package == null || package.Key == null || !commands.Commands.TryGetValue(package.Key, out var type))
+                    if (package?.Key == null || !commands.Commands.TryGetValue(package.Key, out var type))
                     {
                         logger.LogWarning("No command for a datagram from {From}", result.RemoteEndPoint);
                         continue;
@@ -104,12 +104,12 @@ namespace SuperSocket.Server
                     var command = (IAsyncCommand<TPackage>)Activator.CreateInstance(type);
                     await command.ExecuteAsync(new Session(result.RemoteEndPoint), package, _cts.Token);
                 }
-                catch (Exception ex) when (!_cts.IsCancellationRequested)
+                catch (Exception ex)
                 {
-                    logger.LogError(ex, "Datagram handling failed");
-                }
-                catch (OperationCanceledException)
-                {
+                    if (!_cts.IsCancellationRequested)
+                    {
+                        logger.LogError(ex, "Datagram handling failed");
+                    }
                 }
             }
         }
