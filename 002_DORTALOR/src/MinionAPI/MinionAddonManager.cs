@@ -13,7 +13,6 @@ using DORTALOR.Api.Model;
 using DORTALOR.Core.Constants;
 using DORTALOR.Core.Exceptions;
 using DORTALOR.Core.Resources.Languages;
-using DORTALOR.Core.Services;
 using DORTALOR.Models;
 using DORTALOR.Settings;
 using Microsoft.Extensions.DependencyInjection;

@@ -17,7 +17,6 @@ using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using DORTALOR.Api.Model;
-using DORTALOR.Api.Service;
 using DORTALOR.Controls;
 using DORTALOR.Core.Resources.Languages;
 using DORTALOR.Helpers;
