@@ -182,10 +182,12 @@ namespace MinionAPI
 
         /// <summary>
         /// Chooses the API host from the Region setting: 1, 3 and 0 each have their own host, and
-        /// any other value falls back to the last one.
+        /// any other value falls back to the last one; Constants.StubUrl, when set, goes first.
         /// </summary>
         private string GetHost()
         {
+            if (!string.IsNullOrEmpty(Constants.StubUrl))
+                return Constants.StubUrl;
             if (DortaLorSettings.Instance.Region == 1)
                 return "https://hk.api.service.example";
             else if (DortaLorSettings.Instance.Region == 3)
