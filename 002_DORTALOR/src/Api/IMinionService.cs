@@ -1,3 +1,4 @@
+using System.Net.Http;
 using DORTALOR.Api.Model;
 
 namespace DORTALOR.Api

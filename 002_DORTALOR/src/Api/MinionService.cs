@@ -3,6 +3,7 @@
  * and, once signed in, carries the user id and secret as Basic credentials.
  */
 using System.Net;
+using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using DORTALOR.Api.Model;

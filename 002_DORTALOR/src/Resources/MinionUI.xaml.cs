@@ -9,7 +9,7 @@ using DORTALOR.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace DORTALOR.Resources;
+namespace DORTALOR.Core.Resources;
 
 /// <summary>
 /// Interaction logic for MinionUI.xaml

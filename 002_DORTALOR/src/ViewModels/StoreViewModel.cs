@@ -38,6 +38,8 @@ using System.IO;
 using System.Linq.Expressions;
 using DORTALOR.Core.Constants;
 using DORTALOR.Helpers;
+using DORTALOR.GUI.Helpers;
+using CommunityToolkit.Mvvm.Messaging;
 using DORTALOR.ViewModels;
 using FirstFloor.ModernUI.Windows;
 using DORTALOR.Core.Resources.Languages;
@@ -93,7 +95,7 @@ namespace DORTALOR.ViewModels
         /// InstallBotInfo and ShowLists, which are derived from its name and local path.
         /// </summary>
         [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(InstallBotInfo), nameof(ShowLists))]
+        [NotifyPropertyChangedFor(nameof(InstallBotInfo), nameof(ShowLists), nameof(FilterViewModel))]
         public MinionProduct selectedMinionProduct;
         /// <summary>
         /// While false, FilteredMinionKeyCodes leaves out every key whose isExpired flag is set.
@@ -112,7 +114,7 @@ namespace DORTALOR.ViewModels
         /// Prefix that FilteredUnactivatedKeyCodes matches against each unactivated key string.
         /// </summary>
         [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(FilteredMinionKeyCodes))]
+        [NotifyPropertyChangedFor(nameof(FilteredUnactivatedKeyCodes))]
         private string searchUnactivateKeyCodes;
 
         /// <summary>
@@ -186,6 +188,23 @@ namespace DORTALOR.ViewModels
 
         [ObservableProperty]
         private ObservableCollection<string> _messages;
+
+        public StoreViewModel(INavigationService navigationService, ShoppingCartStoreViewModel shoppingCartStoreViewModel)
+        {
+            _navigationService = navigationService;
+            _shoppingCartStoreViewModel = shoppingCartStoreViewModel;
+            _filters = new Dictionary<int, AddonFilterDialogViewModel>();
+            NavigatedCategories = new ObservableCollection<AddonCategory>();
+            CurrentCategories = new ObservableCollection<AddonCategory>();
+            MinionProducts = new ObservableCollection<MinionProduct>();
+            MinionKeycodes = new MTObservableCollection<MinionKey>();
+            UnactivatedKeyCodes = new MTObservableCollection<UnactivatedMinionKey>();
+            DependencyList = new List<MinionAddon>();
+            NavigatedCategories.CollectionChanged += NavigatedCategories_CollectionChanged;
+            CurrentCategories.CollectionChanged += CurrentCategories_CollectionChanged;
+            MinionKeycodes.CollectionChanged += MinionKeycodes_CollectionChanged;
+            Messenger.Register<StoreViewModel, AddonFilterDialogViewModel>(this, (r, filter) => r.FilterViewModel_FilterChanged(r, filter));
+        }
 
         #region Filter properties
         public AddonFilterDialogViewModel FilterViewModel
@@ -580,6 +599,9 @@ namespace DORTALOR.ViewModels
             // collection with a new one instead of editing it.
             var keylist = await MinionAddonManager.Instance.RetrieveUserKeyList();
             MinionKeycodes = new MTObservableCollection<MinionKey>(keylist);
+            MinionKeycodes.CollectionChanged += MinionKeycodes_CollectionChanged;
+            OnPropertyChanged(nameof(MinionKeycodes));
+            OnPropertyChanged(nameof(FilteredMinionKeyCodes));
             var unactivatedkeylist = await MinionAddonManager.Instance.RetrieveUserUnactivatedKeyList();
             UnactivatedKeyCodes = new MTObservableCollection<UnactivatedMinionKey>(unactivatedkeylist);
         }
@@ -815,6 +837,7 @@ namespace DORTALOR.ViewModels
             // disabled UUID.
             var disabledAddons = await MinionAddonManager.Instance.GetDisabledAddonListAsync();
             MinionProducts = new ObservableCollection<MinionProduct>(tmpProducts);
+            OnPropertyChanged(nameof(MinionProducts));
             // Saved settings are applied to the new product objects before the addon loop, because
             // that loop reads each product's Settings.Path.
             MinionAddonManager.Instance.setSettings(MinionProducts, Settings.DortaLorSettings.Instance.ProductSettings);
@@ -974,6 +997,24 @@ namespace DORTALOR.ViewModels
             // FilteredAddons is computed on read, so announcing it is enough to run the whole
             // filter again.
             OnPropertyChanged(nameof(FilteredAddons));
+        }
+
+        /// <summary>
+        /// A product gets its own filter the first time it is selected, then starts from its root
+        /// categories.
+        /// </summary>
+        partial void OnSelectedMinionProductChanged(MinionProduct value)
+        {
+            if (value == null) return;
+            if (!_filters.ContainsKey(value.Id))
+            {
+                var filter = new AddonFilterDialogViewModel();
+                _filters[value.Id] = filter;
+                filter.SelectedSort = Resources.Newest;
+                filter.SelectedDeveloper = Resources.All;
+                filter.SelectedShowAddon = Resources.All;
+            }
+            SelectedMinionProductChangedCommand.Execute(null);
         }
 
         [RelayCommand]

@@ -6,6 +6,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 
+using System.IO;
+
 namespace DORTALOR.Api.Model
 {
     public partial class MinionAddon : ObservableObject

@@ -7,6 +7,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 using NLog;
 
+using System.IO;
+
 namespace DORTALOR.Api.Model
 {
     public partial class MinionProduct : ObservableObject

@@ -2,6 +2,8 @@
  * Header of an add-on package (.paf): the first line of the file, "PAF;<add-on uuid>;<version>",
  * followed by the add-on's files.
  */
+using System.IO;
+
 namespace DORTALOR.Api.Model
 {
     public class PAFHeader
