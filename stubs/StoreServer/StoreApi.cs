@@ -40,8 +40,8 @@ public static class StoreApi
         {
             var a = p.DeepClone().AsObject();
             a["owned"] = Owned(p);
-            // 2: not owned, but in one of the user's orders.
-            if (!Owned(p) && List("orders").Any(o => o["items"].AsArray().Any(i => (string)i["productId"] == (string)p["addonUUid"])))
+            // 2: not owned, but in one of the user's orders awaiting payment.
+            if (!Owned(p) && List("orders").Any(o => (string)o["header"]["currentPaymentStatus"] == "PAYMENT_PENDING" && o["items"].AsArray().Any(i => (string)i["productId"] == (string)p["addonUUid"])))
                 a["onSale"] = 2;
             return (JsonNode)a;
         }).ToArray());
