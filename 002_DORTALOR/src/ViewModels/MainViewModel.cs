@@ -62,6 +62,9 @@ namespace DORTALOR.ViewModels
             _updaterViewModel = updaterViewModel;
             _launcherViewModel = launcherViewModel;
             _navigationService = navigationService;
+            _discordHelper = new DiscordHelper(UpdateMessages, LogMessage);
+            FetchMessagesCommand = new AsyncRelayCommand(_discordHelper.FetchMessagesAsync);
+            _ = StartBot();
         }
 
         public async Task StartBot()
@@ -83,7 +86,9 @@ namespace DORTALOR.ViewModels
             });
         }
         private void LogMessage(string log)
-        {    }
+        {
+            LogManager.GetLogger("Discord").Info(log);
+        }
 
         public void UpdateTitleLinks()
         {

@@ -21,7 +21,6 @@ using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
 using Microsoft.Extensions.DependencyInjection;
-using DORTALOR.Core.Utils;
 using Languages = DORTALOR.Core.Resources.Languages.Resources;
 using DORTALOR.Services;
 using DORTALOR.Settings;

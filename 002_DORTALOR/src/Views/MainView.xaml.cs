@@ -11,7 +11,6 @@ using FirstFloor.ModernUI.Presentation;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Navigation;
 using NLog;
-using DORTALOR.Core.Logging;
 using DORTALOR.Services;
 using DORTALOR.ViewModels;
 using System.Diagnostics;
