@@ -32,7 +32,7 @@ namespace DORTALOR
             MBNOTCONNECTED,
             MBCONNECTING,
             MBCONNECTED,
-            MBDISCONNECTED
+            MBDISCONNECTED = MBNOTCONNECTED
         }
 
         /// <summary>The languages the first run and the settings page offer, code to name.</summary>
