@@ -21,7 +21,6 @@ using Microsoft.Extensions.DependencyInjection;
 using DORTALOR.Helpers;
 using DORTALOR.Services;
 using DORTALOR.Settings;
-using DORTALOR.Updater;
 using DORTALOR.ViewModels;
 
 namespace DORTALOR

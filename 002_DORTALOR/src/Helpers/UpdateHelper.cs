@@ -13,8 +13,6 @@ namespace DORTALOR.Helpers
     {
         private static readonly HttpClient httpClient = new HttpClient();
 
-        private static readonly string tempPath = Path.Combine(Path.GetTempPath(), "DORTALOR_Update");
-
         /// <summary>
         /// The updater page's view model, which shows the progress.
         /// </summary>
@@ -52,7 +50,7 @@ namespace DORTALOR.Helpers
                     continue;
                 }
 
-                string tmpFile = Path.Combine(tempPath, file.RootUpdateFolder, file.FullPath);
+                string tmpFile = Path.Combine(Constants.TempPath, file.RootUpdateFolder, file.FullPath);
                 Directory.CreateDirectory(Path.GetDirectoryName(tmpFile));
                 File.WriteAllBytes(tmpFile, await httpClient.GetByteArrayAsync(patchUrl + file.RootUpdateFolder + "/" + file.FullPath.Replace('\\', '/')));
                 Directory.CreateDirectory(Path.GetDirectoryName(localPath));
@@ -79,12 +77,12 @@ namespace DORTALOR.Helpers
         }
 
         /// <summary>
-        /// Deletes the temporary download folder.
+        /// Deletes the temporary download folder that an earlier run left.
         /// </summary>
         public static void CleanupFiles()
         {
-            if (Directory.Exists(tempPath))
-                Directory.Delete(tempPath, true);
+            if (Directory.Exists(Constants.TempPath))
+                Directory.Delete(Constants.TempPath, true);
         }
     }
 }
