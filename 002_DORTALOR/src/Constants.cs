@@ -8,18 +8,6 @@ namespace DORTALOR
         /// </summary>
         public static string StubUrl => Environment.GetEnvironmentVariable("DORTALOR_STUB_URL");
 
-        public static string GetLauncherStatusFromGameStatus(DORTALOR.Core.Networking.Data.GameStatus status) => status switch
-        {
-            DORTALOR.Core.Networking.Data.GameStatus.GSLAUNCHING_ACCOUNT => "Launching game",
-            DORTALOR.Core.Networking.Data.GameStatus.GSSTARTING_ACCOUNT => "Waiting for the bot",
-            DORTALOR.Core.Networking.Data.GameStatus.GSRUNNING => "Running",
-            DORTALOR.Core.Networking.Data.GameStatus.GSSTOPPING_ACCOUNT => "Stopping",
-            DORTALOR.Core.Networking.Data.GameStatus.GSERROR_START => "Game could not be started",
-            DORTALOR.Core.Networking.Data.GameStatus.GSERROR_ATTACH => "No running game to attach to",
-            DORTALOR.Core.Networking.Data.GameStatus.GSERROR_FROZEN => "Game froze and was ended",
-            _ => ""
-        };
-
         public const string ApplicationName = "DORTALOR";
 
         public static readonly string StartupPath = AppContext.BaseDirectory.TrimEnd('\\', '/');
