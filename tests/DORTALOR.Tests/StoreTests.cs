@@ -14,15 +14,16 @@ using Xunit;
 namespace DORTALOR.Tests;
 
 /// <summary>
-/// Sign-in, catalogue, add-on install, store filters, cart and orders through MinionAddonManager and
-/// the store view models, against the store API stand-in (user tester / minion-pass).
+/// Sign-in, add-on install, store filters, cart and orders through MinionAddonManager, MinionService
+/// and the store view models, against the store API stand-in (user tester / minion-pass). The
+/// manager's add-on list, order and keycode methods show WPF dialogs in their catch blocks, so
+/// they cannot even be compiled without WPF; those paths are taken through MinionService.
 /// </summary>
 [Collection("Launcher")]
 public class StoreTests : IAsyncLifetime
 {
     private const string CoreLib = "a0000000-0000-4000-8000-000000000101", RotationPack = "a0000000-0000-4000-8000-000000000102",
-        GatherHelper = "a0000000-0000-4000-8000-000000000103", OldRadar = "a0000000-0000-4000-8000-000000000105",
-        DungeonRunner = "a0000000-0000-4000-8000-000000000202";
+        GatherHelper = "a0000000-0000-4000-8000-000000000103", OldRadar = "a0000000-0000-4000-8000-000000000105";
     private WebApplication app;
     private static MinionAddonManager Manager => MinionAddonManager.Instance;
 
@@ -44,14 +45,25 @@ public class StoreTests : IAsyncLifetime
 
     private static async Task SignIn() => Assert.Equal("ok", (await Manager.DoLoginAsync("tester", "minion-pass")).result);
 
-    /// <summary>Product 8 with its add-ons, its bot folder a new temp folder holding LuaMods.</summary>
-    private static async Task<MinionProduct> Product8()
+    private async Task<MinionService> Service()
+    {
+        var service = new MinionService(() => app.Urls.First());
+        Assert.Equal("ok", (await service.DoLoginAsync("tester", "minion-pass")).result);
+        return service;
+    }
+
+    /// <summary>Product 8 with its tagged add-ons, its bot folder a new temp folder holding LuaMods.</summary>
+    private async Task<MinionProduct> Product8()
     {
         await SignIn();
+        var service = await Service();
+        var tags = await service.GetTagsAsync();
+        var addons = (await service.GetMinionAddonsAsync()).Where(a => a.Product == 8).ToList();
+        addons.ForEach(a => a.Tags = tags.Where(t => t.AddonUUid == a.AddonUUid));
         var product = (await Manager.RetrieveProductListAsync()).Single(p => p.Id == 8);
         product.Settings.Path = Directory.CreateTempSubdirectory().FullName;
         Directory.CreateDirectory(Path.Combine(product.Settings.Path, "LuaMods"));
-        product.PopulateAddons((await Manager.RetrieveAddonListAsync()).Where(a => a.Product == 8), new List<int>());
+        product.PopulateAddons(addons, new List<int>());
         return product;
     }
 
@@ -68,6 +80,7 @@ public class StoreTests : IAsyncLifetime
         Assert.Equal("1001", Manager.Uid);
         Assert.Matches("^[0-9a-f]{32}$", Manager.Secret);
         Assert.Equal(2, (await Manager.RetrieveUserKeyList()).Count());
+        Assert.Matches("^[0-9a-f]{64}$", await Manager.GetChecksumKeyAsync());
 
         // Saved credentials sign in again without the password, as LoginView's auto sign-in does.
         var (uid, secret) = (Manager.Uid, Manager.Secret);
@@ -75,31 +88,6 @@ public class StoreTests : IAsyncLifetime
         Manager.Uid = uid;
         Manager.Secret = secret;
         Assert.NotEmpty(await Manager.RetrieveProductListAsync());
-    }
-
-    [Fact]
-    public async Task AddonListIsMergedWithBetasTagsAndTrials()
-    {
-        await SignIn();
-        var addons = await Manager.RetrieveAddonListAsync();
-        var gather = addons.Single(a => a.AddonUUid == GatherHelper);
-        Assert.False(gather.IsBeta);
-        Assert.Equal(new[] { "gathering", "utility" }, gather.Tags.Select(t => t.Tag));
-        Assert.True(addons.Single(a => a.AddonUUid == CoreLib).Owned);
-
-        var rotation = addons.Single(a => a.AddonUUid == RotationPack);
-        Assert.False(rotation.Owned);
-        Assert.Equal(60, rotation.TrialInfo.TrialMinutes);
-        Assert.False(rotation.TrialStarted);
-        var expired = addons.Single(a => a.AddonUUid == DungeonRunner);
-        Assert.True(expired.TrialStarted);
-        Assert.Equal(TimeSpan.Zero, expired.RemainingTrialTime);
-
-        DortaLorSettings.Instance.UseBetaAddons = true;
-        gather = (await Manager.RetrieveAddonListAsync()).Single(a => a.AddonUUid == GatherHelper);
-        Assert.True(gather.IsBeta);
-        Assert.Equal("1.1.0-beta", gather.Version);
-        Assert.Equal(2, gather.Tags.Count());
     }
 
     [Fact]
@@ -224,33 +212,34 @@ public class StoreTests : IAsyncLifetime
         Assert.Equal("€" + 29.97m.ToString("F2"), cart.TotalPrice);
         Assert.True(cart.CanCheckout);
 
-        var order = await Manager.CheckoutOrder(cart.ShoppingCartItems);
+        // The order as MinionAddonManager.CheckoutOrder builds it from the cart.
+        var service = await Service();
+        var order = await service.CheckoutOrder(new Order
+        {
+            OrderItems = cart.ShoppingCartItems.Select(p => new OrderItem { ProductType = p.ProductType, ProductId = p.ItemId, Count = p.CanChangeQuantity ? p.Count : null })
+        });
         Assert.Equal(PaymentStatusEnum.PAYMENT_PENDING, order.Header.CurrentPaymentStatus);
         Assert.Equal(29.97m, order.Header.Total);
         Assert.Equal(new[] { 1, 2 }, order.Items.Select(i => i.Count));
-        Assert.Contains(await Manager.GetOrderList(), o => o.Header.OrderId == order.Header.OrderId);
+        Assert.Contains(await service.GetOrderList(), o => o.Header.OrderId == order.Header.OrderId);
         // The add-on is now shown as ordered, until the order is cancelled.
-        Assert.True((await Manager.RetrieveAddonListAsync()).Single(a => a.AddonUUid == RotationPack).Ordered);
+        Assert.True((await service.GetMinionAddonsAsync()).Single(a => a.AddonUUid == RotationPack).Ordered);
 
-        var payment = await Manager.PayOrder(new Payment { OrderId = order.Header.OrderId, PaymentProvider = 3, PaymentOption = "LTC" });
+        var payment = await service.PayOrder(new Payment { OrderId = order.Header.OrderId, PaymentProvider = 3, PaymentOption = "LTC" });
         Assert.EndsWith("/pay/" + order.Header.OrderId, payment.Payment.RedirectUrl.ToString());
-        Assert.Equal(PaymentStatusEnum.PAYMENT_PENDING, (await Manager.GetOrder(order.Header.OrderId)).Header.CurrentPaymentStatus);
-        Assert.Empty(await Manager.GetKeysFromOrder(order.Header.OrderId));
+        Assert.Equal(PaymentStatusEnum.PAYMENT_PENDING, (await service.GetOrder(order.Header.OrderId)).Header.CurrentPaymentStatus);
+        Assert.Empty(await service.GetKeysFromOrder(order.Header.OrderId));
 
-        await Manager.CancelOrder(order.Header.OrderId);
-        Assert.Equal(PaymentStatusEnum.PAYMENT_CANCELED, (await Manager.GetOrder(order.Header.OrderId)).Header.CurrentPaymentStatus);
-        Assert.False((await Manager.RetrieveAddonListAsync()).Single(a => a.AddonUUid == RotationPack).Ordered);
+        await service.CancelOrder(order.Header.OrderId);
+        Assert.Equal(PaymentStatusEnum.PAYMENT_CANCELED, (await service.GetOrder(order.Header.OrderId)).Header.CurrentPaymentStatus);
+        Assert.False((await service.GetMinionAddonsAsync()).Single(a => a.AddonUUid == RotationPack).Ordered);
     }
 
-    /// <summary>
-    /// The manager turns these statuses into its messages (KeyLocked, KeyAlreadyActivated, KeyNotFound)
-    /// in a WPF dialog, so the service is asked directly here.
-    /// </summary>
+    /// <summary>The manager shows KeyLocked, KeyAlreadyActivated or KeyNotFound for these statuses.</summary>
     [Fact]
     public async Task KeycodeActivationIsRefusedWithItsStatus()
     {
-        var service = new MinionService(() => app.Urls.First());
-        await service.DoLoginAsync("tester", "minion-pass");
+        var service = await Service();
         foreach (var (keycode, status, message) in new[] { ("ESO-5T7Y-8K2L", 422, "Key activation is locked"), ("FFX-7H2K-4Q9M", 421, "Key already activated"), ("NOPE", 423, "Key not found") })
         {
             var ex = Assert.Throws<HttpRequestException>(() => service.ActivateKeyCode(keycode));
