@@ -55,5 +55,7 @@ public partial class KeycodeStoreViewModel : ObservableObject
                 Keys = new List<ProductKey>(item)
             });
         }
+        // The groups went into a list the view already holds; a new one makes it read them.
+        ProductKeys = new List<ProductKeyModel>(ProductKeys);
     }
 }
