@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace DORTALOR
 {
     public static class Constants
