@@ -4,6 +4,7 @@ using DORTALOR.Core.Networking.Communication;
 using DORTALOR.Core.Networking.Data;
 using DORTALOR.Networking.Commands;
 using DORTALOR.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using SuperSocket.Server.Abstractions;
 using Xunit;
 
@@ -20,19 +21,34 @@ public class NetworkTests
     [InlineData("198.51.100.9", false)]
     public async Task StatusDatagramUpdatesItsAccountOnlyFromThisMachineOrAnAllowedAddress(string from, bool updated)
     {
-        var vm = new LauncherViewModel();
+        if (App.ServiceProvider == null)
+        {
+            App.ConfigureServices();
+        }
+
+        var vm = App.ServiceProvider.GetRequiredService<LauncherViewModel>();
         var acc = new LauncherAccount { UID = "bot1" };
         acc.AllowedIPAddresses.Add(new SerializableIP(IPAddress.Parse("192.0.2.7")));
-        vm.LauncherAccountList.Add(acc);
+        lock (vm._accountListLock)
+        {
+            vm.LauncherAccountList.Add(acc);
+        }
         var package = new MinionReceiveFilter().Filter(Encoding.UTF8.GetBytes("{\"Key\":\"BotStatus\",\"UID\":\"bot1\",\"PID\":4321,\"Status\":\"GSRUNNING\"}"));
 
         try
         {
-            await new BotStatus(vm).ExecuteAsync(new Session(new IPEndPoint(IPAddress.Parse(from), 50000)), package, default);
+            await new BotStatus().ExecuteAsync(new Session(new IPEndPoint(IPAddress.Parse(from), 50000)), package, default);
         }
         catch (FileNotFoundException)
         {
             // The multibox unit is updated last, through WPF, which tests lack.
+        }
+        finally
+        {
+            lock (vm._accountListLock)
+            {
+                vm.LauncherAccountList.Remove(acc);
+            }
         }
 
         Assert.Equal(updated ? (4321u, GameStatus.GSRUNNING) : (0u, GameStatus.GSNONE), (acc.PID, acc.Status));

@@ -19,24 +19,15 @@ namespace DORTALOR.Networking.Commands
     public class BotStatus : IAsyncCommand<MinionPackage>
     {
         private static readonly Logger Log = LogManager.GetLogger("BotStatus");
-        private readonly LauncherViewModel _launcherViewModel;
-
-        public BotStatus() : this(App.ServiceProvider.GetRequiredService<LauncherViewModel>())
-        {
-        }
-
-        public BotStatus(LauncherViewModel launcherViewModel)
-        {
-            _launcherViewModel = launcherViewModel;
-        }
 
         public ValueTask ExecuteAsync(IAppSession session, MinionPackage package, CancellationToken cancellationToken)
         {
             var address = ((IPEndPoint)session.RemoteEndPoint).Address;
+            var launcherViewModel = App.ServiceProvider.GetRequiredService<LauncherViewModel>();
             LauncherAccount account;
-            lock (_launcherViewModel._accountListLock)
+            lock (launcherViewModel._accountListLock)
             {
-                account = _launcherViewModel.LauncherAccountList.FirstOrDefault(s => s.UID == package.UID);
+                account = launcherViewModel.LauncherAccountList.FirstOrDefault(s => s.UID == package.UID);
             }
 
             if (account == null || !(IsLocalAddress(address) || account.AllowedIPAddresses.Any(s => s.GetIPAddress().Equals(address))))
