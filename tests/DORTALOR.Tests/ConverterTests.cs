@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using DORTALOR.Settings;
 using FirstFloor.ModernUI.Presentation;
-using OldDataConverter;
+using DortaLorSettings_Old = OldDataConverter.DortaLorSettings_Old;
 using Xunit;
 
 namespace DORTALOR.Tests;
