@@ -63,6 +63,11 @@ public class LauncherTests
     [Fact]
     public async Task StartedGameReachesRunningThroughUdpAndStops()
     {
+        if (App.ServiceProvider == null)
+        {
+            App.ConfigureServices();
+        }
+
         var vm = App.ServiceProvider.GetRequiredService<LauncherViewModel>();
         var acc = GameAccount();
         lock (vm._accountListLock)
