@@ -56,6 +56,22 @@ namespace DORTALOR
         }
 
         /// <summary>
+        /// Sends every log event to the log page's NlogViewerTarget and to Logs/DORTALOR.log; it
+        /// must run before NLogViewModel is built, which subscribes to the targets it finds.
+        /// </summary>
+        public static void ConfigureLogging()
+        {
+            var config = new LoggingConfiguration();
+            config.AddRule(LogLevel.Debug, LogLevel.Fatal, new NlogViewerTarget { Name = "viewer" });
+            config.AddRule(LogLevel.Debug, LogLevel.Fatal, new FileTarget("file")
+            {
+                FileName = Path.Combine(Constants.StartupPath, "Logs", "DORTALOR.log"),
+                Layout = "${longdate} | ${level:uppercase=true} | ${logger} | ${message} ${exception}"
+            });
+            LogManager.Configuration = config;
+        }
+
+        /// <summary>
         /// Sets the culture the language resources are read in, e.g. "de-DE".
         /// </summary>
         public static void SetLanguage(string code)
@@ -74,15 +90,7 @@ namespace DORTALOR
         /// </summary>
         public LauncherApp()
         {
-            var config = new LoggingConfiguration();
-            config.AddRule(LogLevel.Debug, LogLevel.Fatal, new NlogViewerTarget { Name = "viewer" });
-            config.AddRule(LogLevel.Debug, LogLevel.Fatal, new FileTarget("file")
-            {
-                FileName = Path.Combine(Constants.StartupPath, "Logs", "DORTALOR.log"),
-                Layout = "${longdate} | ${level:uppercase=true} | ${logger} | ${message} ${exception}"
-            });
-            LogManager.Configuration = config;
-
+            App.ConfigureLogging();
             DortaLorSettings.Instance.LoadSettings();
             App.ConfigureServices(services =>
             {

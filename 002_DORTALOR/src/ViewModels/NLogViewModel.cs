@@ -189,7 +189,10 @@ namespace DORTALOR.ViewModels
         partial void OnShowAllChanged(bool value)
         {
             // The generated setters run a flag's handler only when its value actually changes, and
-            // each such handler recomputes ShowAll from the flags set so far.
+            // each such handler recomputes ShowAll from the flags set so far. A false that comes
+            // from one level being turned off leaves the other levels as they are.
+            if (!value && !(ShowError && ShowInfo && ShowWarning && ShowDebug))
+                return;
             ShowError = value;
             ShowInfo = value;
             ShowWarning = value;
