@@ -31,6 +31,9 @@ public class UpdaterTests : IAsyncLifetime
         hostFiles = Path.Combine(root, "Data", "files");
         app = StoreServer.StubServer.Create(["--urls", "http://127.0.0.1:0", "--contentRoot", root]);
         await app.StartAsync();
+        // the first request builds the endpoints, which may take longer than the tool helper's 5 s timeout
+        using var http = new HttpClient();
+        await http.GetStringAsync(app.Urls.First() + "/DortaLor.csm");
         Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", app.Urls.First());
         DortaLorSettings.Instance.UpdateWasSuccesfull = true;
         DortaLorSettings.Instance.DownloadNavGeo = true;
@@ -77,6 +80,34 @@ public class UpdaterTests : IAsyncLifetime
         Assert.Equal(4, listed.Count);
         foreach (var file in Folders.SelectMany(f => Directory.GetFiles(Path.Combine(hostFiles, f), "*", SearchOption.AllDirectories)))
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(bot, Path.GetRelativePath(hostFiles, file))));
+    }
+
+    [Fact]
+    public async Task ProductUpdateDownloadsFromThePatchUrlDeletesRemovedAndLeavesIgnoredFiles()
+    {
+        string target = Path.Combine(Constants.StartupPath, Constants.DefaultBotFolders[7]);
+        Directory.CreateDirectory(Path.Combine(target, "GUI"));
+        File.WriteAllText(Path.Combine(target, "GUI", "old.lua"), "old");
+        var files = new List<MinionFile>
+        {
+            new("main.lua", "GUI") { RootUpdateFolder = "GUI" },
+            new("minion.cfg", "MinionFiles") { RootUpdateFolder = "MinionFiles", Ignore = true },
+            new("old.lua", "GUI") { RootUpdateFolder = "GUI", DeleteMe = true },
+        };
+        var vm = new UpdaterViewModel(null, null);
+        try
+        {
+            await vm.UpdateFilesAysnc(new UpdateEntryModel(7, "GW2", target, true, files));
+
+            Assert.Equal(File.ReadAllText(Path.Combine(hostFiles, "GUI", "main.lua")), File.ReadAllText(Path.Combine(target, "GUI", "main.lua")));
+            Assert.False(File.Exists(Path.Combine(target, "MinionFiles", "minion.cfg")));
+            Assert.False(File.Exists(Path.Combine(target, "GUI", "old.lua")));
+            Assert.Equal(100f, vm.UpdatePercent);
+        }
+        finally
+        {
+            Directory.Delete(target, true);
+        }
     }
 
     [Fact]
