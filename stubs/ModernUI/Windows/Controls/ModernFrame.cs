@@ -18,7 +18,8 @@ public class ModernFrame : ContentControl
         new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (o, e) => ((ModernFrame)o).OnSourceChanged((Uri)e.OldValue, (Uri)e.NewValue)));
 
     private readonly Stack<Uri> history = new();
-    private readonly Dictionary<Uri, object> pages = new();
+    private readonly Dictionary<Uri, (object View, object Host)> pages = new();
+    private object current;
     private NavigationType navigationType = NavigationType.New;
     private bool reverting;
 
@@ -60,14 +61,14 @@ public class ModernFrame : ContentControl
 
         if (oldSource != null && page != null && page.OriginalString == oldSource.OriginalString.Split('#')[0])
         {
-            if (fragment != null && Content is IContent same)
+            if (fragment != null && current is IContent same)
             {
                 same.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = fragment });
             }
             return;
         }
 
-        if (Content is IContent oldContent)
+        if (current is IContent oldContent)
         {
             var args = new NavigatingCancelEventArgs { Frame = this, Source = newSource, NavigationType = type };
             oldContent.OnNavigatingFrom(args);
@@ -89,16 +90,19 @@ public class ModernFrame : ContentControl
             history.Push(oldSource);
         }
 
-        object left = Content;
+        object left = current;
         if (page != null && !pages.ContainsKey(page))
         {
-            pages[page] = Application.LoadComponent(page);
+            object view = Application.LoadComponent(page);
+            // WPF lets a Page have only a Window or a Frame as parent, so a page is shown in a Frame.
+            pages[page] = (view, view is Page p ? new Frame { Content = p, NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden } : view);
         }
-        Content = page == null ? null : pages[page];
+        current = page == null ? null : pages[page].View;
+        Content = page == null ? null : pages[page].Host;
 
         var navigated = new NavigationEventArgs { Frame = this, Source = newSource, NavigationType = type };
         (left as IContent)?.OnNavigatedFrom(navigated);
-        if (Content is IContent newContent)
+        if (current is IContent newContent)
         {
             newContent.OnNavigatedTo(navigated);
             if (fragment != null)
