@@ -123,6 +123,7 @@ public class LauncherTests
         finally
         {
             game.Kill();
+            game.WaitForExit();
         }
     }
 
