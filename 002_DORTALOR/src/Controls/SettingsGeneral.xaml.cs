@@ -95,6 +95,16 @@ namespace DORTALOR.Controls
             }
         }
 
+        private void cbxRegionSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // GetHost reads Region on every request, so the chosen region takes effect at once.
+            if (this.cbxRegionSelect.SelectedItem is Constants.MinionRegion region)
+            {
+                DortaLorSettings.Instance.Region = (int)region;
+                DortaLorSettings.Instance.SaveSettings();
+            }
+        }
+
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
