@@ -10,7 +10,6 @@ namespace DORTALOR.Api.Model
 {
     public class Order
     {
-        public int OrderId { get; set; }
         public IEnumerable<OrderItem> OrderItems { get; set; }
     }
 

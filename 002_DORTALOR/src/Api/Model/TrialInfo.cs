@@ -1,12 +1,11 @@
 /*
- * The user's trial of an add-on: its length and, once started, its start and end.
+ * The user's trial of an add-on: once started, its start and end.
  */
 namespace DORTALOR.Api.Model
 {
     public class TrialInfo
     {
         public string AddonUUid { get; set; }
-        public int TrialMinutes { get; set; }
         public DateTime? StartDate { get; set; }
         public DateTime? EndDate { get; set; }
     }
