@@ -1,7 +1,7 @@
 /*
  * Holds the game accounts, saved as LauncherAccounts.xml under the settings path, and runs their
- * games: a start launches PathToExe with the account's arguments, an account without a game
- * password attaches to a running game instead, and a stop ends the game. A started game gets
+ * games: a start launches PathToExe with the account's arguments, an account set to Attach without a
+ * game password attaches to a running game instead, and a stop ends the game. A started game gets
  * uid=<UID> as its last argument, so that its bot reports under that account. The keep-alive task
  * ticks every second: it keeps TimeRunning current, clears accounts whose game has exited, ends a
  * game whose bot has sent no status for FrozenTime seconds, and starts accounts that AutoStart or
@@ -120,7 +120,7 @@ public partial class LauncherViewModel : ObservableObject
         StartAccount(acc);
     }
 
-    public void StartAccount(LauncherAccount acc)
+    private void StartAccount(LauncherAccount acc)
     {
         if (!acc.WLock())
         {

@@ -76,7 +76,6 @@ namespace DORTALOR.Core.Resources.Languages
         public static string Stop => ResourceManager.GetString("Stop", Culture);
         public static string StopBotFirst => ResourceManager.GetString("StopBotFirst", Culture);
         public static string StopBotsFirst => ResourceManager.GetString("StopBotsFirst", Culture);
-        public static string Tools => ResourceManager.GetString("Tools", Culture);
         public static string TrailsFilter => ResourceManager.GetString("TrailsFilter", Culture);
         public static string UninstalledFilter => ResourceManager.GetString("UninstalledFilter", Culture);
         public static string UnownedFilter => ResourceManager.GetString("UnownedFilter", Culture);
