@@ -1,8 +1,7 @@
 // Stand-in for the bot store's API (sign-in, catalogue, add-on packages and icons, keys, trials,
-// orders, payments), served from Data/store/store.json, which it keeps in memory as the
-// application property "store". Its licence side always refuses: only free add-ons are owned, packages
-// of other add-ons are refused, trials cannot be started, keycodes are never activated, and
-// payments leave orders unpaid.
+// orders, payments), served from Data/store/store.json, which it keeps in memory. Its licence side
+// always refuses: only free add-ons are owned, packages of other add-ons are refused, trials cannot
+// be started, keycodes are never activated, and payments leave orders unpaid.
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,7 +15,6 @@ public static class StoreApi
     {
         string root = Path.Combine(app.Environment.ContentRootPath, "Data", "store");
         var data = JsonNode.Parse(File.ReadAllText(Path.Combine(root, "store.json"))).AsObject();
-        ((IApplicationBuilder)app).Properties["store"] = data;
         var api = app.MapGroup("/api");
 
         JsonObject User(HttpContext ctx)

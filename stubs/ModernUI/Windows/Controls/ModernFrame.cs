@@ -1,9 +1,8 @@
 /*
  * Stand-in for FirstFloor.ModernUI (ModernUI.WPF, not served here): a content control that shows the
  * page of a relative URI. Setting Source loads the page (once; later visits reuse it), asks the old
- * page through OnNavigatingFrom whether it may leave, then calls OnNavigatedFrom and OnNavigatedTo
- * and, for a URI with a #fragment, OnFragmentNavigation. Left pages go on the history stack that
- * BrowseBack pops; GoToPage navigates to the command's URI.
+ * page through OnNavigatingFrom whether it may leave, then calls OnNavigatedFrom and OnNavigatedTo.
+ * Left pages go on the history stack that BrowseBack pops; GoToPage navigates to the command's URI.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -54,23 +53,11 @@ public class ModernFrame : ContentControl
         {
             return;
         }
-        string[] parts = newSource?.OriginalString.Split('#', 2);
-        Uri page = parts == null ? null : new Uri(parts[0], UriKind.RelativeOrAbsolute);
-        string fragment = parts?.Length > 1 ? parts[1] : null;
         NavigationType type = navigationType;
-
-        if (oldSource != null && page != null && page.OriginalString == oldSource.OriginalString.Split('#')[0])
-        {
-            if (fragment != null && current is IContent same)
-            {
-                same.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = fragment });
-            }
-            return;
-        }
 
         if (current is IContent oldContent)
         {
-            var args = new NavigatingCancelEventArgs { Frame = this, Source = newSource, NavigationType = type };
+            var args = new NavigatingCancelEventArgs { Frame = this, NavigationType = type };
             oldContent.OnNavigatingFrom(args);
             if (args.Cancel)
             {
@@ -91,24 +78,17 @@ public class ModernFrame : ContentControl
         }
 
         object left = current;
-        if (page != null && !pages.ContainsKey(page))
+        if (newSource != null && !pages.ContainsKey(newSource))
         {
-            object view = Application.LoadComponent(page);
+            object view = Application.LoadComponent(newSource);
             // WPF lets a Page have only a Window or a Frame as parent, so a page is shown in a Frame.
-            pages[page] = (view, view is Page p ? new Frame { Content = p, NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden } : view);
+            pages[newSource] = (view, view is Page p ? new Frame { Content = p, NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden } : view);
         }
-        current = page == null ? null : pages[page].View;
-        Content = page == null ? null : pages[page].Host;
+        current = newSource == null ? null : pages[newSource].View;
+        Content = newSource == null ? null : pages[newSource].Host;
 
-        var navigated = new NavigationEventArgs { Frame = this, Source = newSource, NavigationType = type };
+        var navigated = new NavigationEventArgs { Frame = this, NavigationType = type };
         (left as IContent)?.OnNavigatedFrom(navigated);
-        if (current is IContent newContent)
-        {
-            newContent.OnNavigatedTo(navigated);
-            if (fragment != null)
-            {
-                newContent.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = fragment });
-            }
-        }
+        (current as IContent)?.OnNavigatedTo(navigated);
     }
 }

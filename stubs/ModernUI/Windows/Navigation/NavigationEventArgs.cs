@@ -13,8 +13,6 @@ public class NavigationEventArgs : EventArgs
 {
     public ModernFrame Frame { get; init; }
 
-    public Uri Source { get; init; }
-
     public NavigationType NavigationType { get; init; }
 }
 
@@ -25,5 +23,4 @@ public class NavigatingCancelEventArgs : NavigationEventArgs
 
 public class FragmentNavigationEventArgs : EventArgs
 {
-    public string Fragment { get; init; }
 }
