@@ -5,6 +5,7 @@ using DORTALOR.Api;
 using DORTALOR.Api.Model;
 using DORTALOR.Core.Enum;
 using DORTALOR.Core.Resources.Languages;
+using DORTALOR.Models;
 using DORTALOR.Settings;
 using DORTALOR.ViewModels;
 using Microsoft.AspNetCore.Builder;
@@ -86,6 +87,9 @@ public class StoreTests : IAsyncLifetime
         var (uid, secret) = (Manager.Uid, Manager.Secret);
         Manager.InitSSL();
         Manager.Uid = uid;
+        // Refused saved credentials give no product list, so the add-on list can reset them.
+        Manager.Secret = "refused";
+        Assert.Null(await Manager.RetrieveProductListAsync());
         Manager.Secret = secret;
         Assert.NotEmpty(await Manager.RetrieveProductListAsync());
     }
@@ -202,11 +206,15 @@ public class StoreTests : IAsyncLifetime
         var product = await Product8();
         var cart = new ShoppingCartStoreViewModel();
         var rotation = product.Addons.Single(a => a.AddonUUid == RotationPack);
-        var key = (await Manager.GetProductsKeyAsync()).Single(k => k.Id == "K8-30");
+        var key = (await Manager.GetProductsKeyAsync()).Single(k => k.Id == "6");
         cart.AddAddonToCart(rotation);
         cart.AddAddonToCart(rotation);
         cart.AddProductKeyToCart(key);
+        var changed = new List<string>();
+        cart.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         cart.AddProductKeyToCart(key);
+        Assert.Contains(nameof(cart.TotalPrice), changed);
+        Assert.Contains(nameof(cart.TotalText), changed);
         Assert.Equal(2, cart.ShoppingCartItems.Count);
         Assert.Equal(3, cart.TotalText);
         Assert.Equal("€" + 29.97m.ToString("F2"), cart.TotalPrice);
@@ -222,6 +230,12 @@ public class StoreTests : IAsyncLifetime
         Assert.Equal(29.97m, order.Header.Total);
         Assert.Equal(new[] { 1, 2 }, order.Items.Select(i => i.Count));
         Assert.Contains(await service.GetOrderList(), o => o.Header.OrderId == order.Header.OrderId);
+        // Every line of the new order and of the orders list gets its icon, the key's from its product.
+        foreach (var model in App.mapper.Map<IList<OrderSummaryModel>>(await service.GetOrderList()).Prepend(App.mapper.Map<OrderSummaryModel>(order)))
+        {
+            await Manager.PopulateOrderIconAsync(model);
+            Assert.All(model.Items, i => Assert.NotEmpty(i.Icon));
+        }
         // The add-on is now shown as ordered, until the order is cancelled.
         Assert.True((await service.GetMinionAddonsAsync()).Single(a => a.AddonUUid == RotationPack).Ordered);
 

@@ -90,7 +90,20 @@ namespace DORTALOR.Api
             }
         }
 
-        public Task<List<MinionProduct>> GetMinionProductsAsync() => GetAsync<List<MinionProduct>>("/api/products");
+        /// <summary>Null when the store refuses the credentials or cannot be reached.</summary>
+        public async Task<List<MinionProduct>> GetMinionProductsAsync()
+        {
+            try
+            {
+                return await GetAsync<List<MinionProduct>>("/api/products");
+            }
+            catch (Exception ex)
+            {
+                LogManager.GetLogger("API").Error($"Product list failed: {ex.Message}");
+                return null;
+            }
+        }
+
         public Task<List<MinionAddon>> GetMinionAddonsAsync() => GetAsync<List<MinionAddon>>("/api/addons");
         public Task<List<MinionAddon>> GetMinionAddonsBetaAsync() => GetAsync<List<MinionAddon>>("/api/addons/beta");
         public async Task<IEnumerable<AddonTag>> GetTagsAsync() => await GetAsync<List<AddonTag>>("/api/tags");

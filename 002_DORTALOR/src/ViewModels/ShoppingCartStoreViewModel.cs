@@ -124,6 +124,7 @@ public partial class ShoppingCartStoreViewModel : ObservableObject
         if (existingItem is not null)
         {
             existingItem.Count++;
+            NotifyDependentProperties();
             return;
         }
 
