@@ -4,7 +4,7 @@
 // Interactive (-i): reads commands on stdin (workers, baseurl, fileb, filea, folder, checksizes,
 // checkmissing, check, update, updatefiles a|b, deletefiles a|b). A check prints [S], then [C]
 // changed, [m] missing and [D] removed files (saved but no longer on the host), then [E], or [N]
-// when there is nothing. Downloads print [%]chunks/ms/bytes-per-second and [F]path per file, and
+// when there is nothing. Empty names in the lists of updatefiles and deletefiles are skipped. Downloads print [%]chunks/ms/bytes-per-second and [F]path per file, and
 // [!] at the end. Self-update: -u baseurl -a filea -b fileb -f folder -c upd [-p pid to wait for]
 // [-r exe to start afterwards] [-n].
 using System.Collections.Concurrent;
@@ -40,8 +40,8 @@ if (args.Length > 0 && args[0] == "-i")
                 Console.WriteLine(list.Count > 0 ? "[E]" : "[N]");
                 break;
             case "update": await Update(await Check()); break;
-            case "updatefiles": await Update(arg.Split('|').Select(p => ("[C]", p)).ToList()); break;
-            case "deletefiles": await Update(arg.Split('|').Select(p => ("[D]", p)).ToList()); break;
+            case "updatefiles": await Update(arg.Split('|', StringSplitOptions.RemoveEmptyEntries).Select(p => ("[C]", p)).ToList()); break;
+            case "deletefiles": await Update(arg.Split('|', StringSplitOptions.RemoveEmptyEntries).Select(p => ("[D]", p)).ToList()); break;
         }
     }
 }

@@ -52,19 +52,24 @@ public class UpdaterTests : IAsyncLifetime
     [Fact]
     public async Task CheckListsChangedMissingAndRemovedFilesAndUpdateClearsThem()
     {
+        File.WriteAllText(Path.Combine(hostFiles, "Navigation", "Maps", "2.nav"), "map 2");
         var tool = await MinionToolhelper.CreateAsync();
         tool.SetBasePath(bot);
         var (files, _) = await tool.GetAllUpdateFileList();
-        Assert.Equal(new[] { "GUI/main.lua Missing", "LuaMods/Common/init.lua Missing", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Missing" }, Listed(files));
+        Assert.Equal(new[] { "GUI/main.lua Missing", "LuaMods/Common/init.lua Missing", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Missing", "Navigation/Maps/2.nav Missing" }, Listed(files));
         await tool.UpdateFiles(files);
 
         File.WriteAllText(Path.Combine(bot, "GUI", "main.lua"), "edited");
         File.Delete(Path.Combine(bot, "MinionFiles", "minion.cfg"));
+        // One folder with a changed, a missing and a removed file: the launcher's list ends in "|".
+        File.WriteAllText(Path.Combine(bot, "Navigation", "Maps", "2.nav"), "edited");
+        File.WriteAllText(Path.Combine(hostFiles, "Navigation", "Maps", "3.nav"), "map 3");
         File.Delete(Path.Combine(hostFiles, "Navigation", "Maps", "1.nav"));
         (files, _) = await tool.GetAllUpdateFileList();
-        Assert.Equal(new[] { "GUI/main.lua Changed", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Removed" }, Listed(files));
+        Assert.Equal(new[] { "GUI/main.lua Changed", "MinionFiles/minion.cfg Missing", "Navigation/Maps/1.nav Removed", "Navigation/Maps/2.nav Changed", "Navigation/Maps/3.nav Missing" }, Listed(files).Order());
 
-        await tool.UpdateFiles(files);
+        // Without the tool's end mark [!] the update never ends.
+        await tool.UpdateFiles(files).WaitAsync(TimeSpan.FromSeconds(60));
         (files, _) = await tool.GetAllUpdateFileList();
         Assert.Empty(files);
         Assert.False(File.Exists(Path.Combine(bot, "Navigation", "Maps", "1.nav")));
