@@ -25,8 +25,9 @@ public static class FileHost
         app.MapGet("/DortaLor/minionmultitool.exe", () => Results.File(Path.Combine(AppContext.BaseDirectory, "minionmultitool.exe")));
         app.MapGet("/{folder}/{**path}", (string folder, string path) =>
         {
-            var file = Path.Combine(root, folder, path);
-            return File.Exists(file) ? Results.File(file) : Results.NotFound();
+            var file = Path.GetFullPath(Path.Combine(root, folder, path));
+            // Only files under Data/files are served: a path that climbs out of it is not found.
+            return file.StartsWith(Path.GetFullPath(root) + Path.DirectorySeparatorChar) && File.Exists(file) ? Results.File(file) : Results.NotFound();
         });
     }
 }
