@@ -3,7 +3,8 @@
  * navigation service, the AutoMapper mapper and the language switch. It is a plain static class,
  * so view models and tests reach it without WPF; the WPF application of App.xaml is LauncherApp.
  * LauncherApp sets up NLog (log page target and log file), loads the settings (which
- * runs the converter on an old settings.dat), builds the services, applies the saved language,
+ * runs the converter on an old settings.dat), builds the services and the log page's view model,
+ * applies the saved language,
  * starts the store client and shows the main window on the login page.
  */
 using System.Globalization;
@@ -97,6 +98,8 @@ namespace DORTALOR
                 services.AddSingleton(_ => MultiBoxViewModel.Instance);
                 services.AddSingleton<SettingsAppearanceViewModel>();
             });
+            // Built now, so the log page holds everything logged from start-up on.
+            App.ServiceProvider.GetRequiredService<NLogViewModel>();
             if (!string.IsNullOrEmpty(DortaLorSettings.Instance.Language))
             {
                 App.SetLanguage(DortaLorSettings.Instance.Language);
