@@ -4,8 +4,7 @@
  * so view models and tests reach it without WPF; the WPF application of App.xaml is LauncherApp.
  * LauncherApp sets up NLog (log page target and log file), loads the settings (which
  * runs the converter on an old settings.dat), builds the services and the log page's view model,
- * applies the saved language,
- * starts the store client and shows the main window on the login page.
+ * applies the saved language, starts the store client and shows the main window on the login page.
  */
 using System.Globalization;
 using System.IO;
