@@ -13,7 +13,12 @@ namespace OldDataConverter
             if (typeName == "DORTALOR.Settings.AppearanceSettings")
                 return typeof(AppearanceSettings_Old);
 
-            return Type.GetType(typeName);
+            // Any other type must pass the same allow-list as the settings file's own binder.
+            var type = Type.GetType(typeName) ?? Type.GetType($"{typeName}, {assemblyName}");
+            if (type != null && DortaLorSettings_Old.SettingsBinder.IsAllowed(type))
+                return type;
+
+            throw new SerializationException($"Unexpected type in settings file: {typeName}");
         }
     }
 }

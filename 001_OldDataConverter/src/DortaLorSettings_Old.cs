@@ -99,7 +99,7 @@ namespace OldDataConverter
             {
                 if (File.Exists(settingsPath))
                 {
-                    var fs = File.Open(settingsPath, FileMode.Open);
+                    using var fs = File.Open(settingsPath, FileMode.Open);
                     // The as cast yields null if the file's root object is of another type.
                     instance = formatter.Deserialize(fs) as DortaLorSettings_Old;
                     fs.Flush();
@@ -132,7 +132,7 @@ namespace OldDataConverter
 
         public void SaveSettings()
         {
-            Stream memFs = File.OpenWrite(settingsPath);
+            using Stream memFs = File.Create(settingsPath);
             var bf2 = new BinaryFormatter();
             bf2.Serialize(memFs, instance);
             memFs.Flush();
@@ -153,7 +153,7 @@ namespace OldDataConverter
             }
         }
 
-        private sealed class SettingsBinder : SerializationBinder
+        internal sealed class SettingsBinder : SerializationBinder
         {
             /// <summary>
             /// Resolves only types that pass IsAllowed. Any other type throws, and LoadSettings
@@ -174,10 +174,10 @@ namespace OldDataConverter
             /// Arrays are checked by their element type, for example int[][] down to int. Of the
             /// generic types, only List&lt;T&gt; with allowed arguments passes, so List&lt;int&gt;
             /// is accepted and Dictionary&lt;string,int&gt; is rejected. Everything else must be a
-            /// primitive, an enum, one of the listed value types, or come from this assembly or the
-            /// assembly that holds Color.
+            /// primitive, an enum, one of the listed types (Uri holds the appearance theme), or come
+            /// from this assembly or the assembly that holds Color.
             /// </summary>
-            private static bool IsAllowed(Type type)
+            internal static bool IsAllowed(Type type)
             {
                 if (type.IsArray)
                 {
@@ -196,6 +196,7 @@ namespace OldDataConverter
                     || type == typeof(decimal)
                     || type == typeof(DateTime)
                     || type == typeof(TimeSpan)
+                    || type == typeof(Uri)
                     || type.Assembly == typeof(DortaLorSettings_Old).Assembly
                     || type.Assembly == typeof(Color).Assembly;
             }

@@ -48,6 +48,9 @@ public class ConverterTests
             old.Appearance.FontSize = FontSize.Small;
             old.HiddenAddons.Add(42);
             old.SaveSettings();
+            // The converter's own load reads the file back (a refused type leaves the old instance).
+            old.LoadSettings();
+            Assert.NotSame(old, DortaLorSettings_Old.Instance);
 
             DortaLorSettings.Instance.LoadSettings();
         });
