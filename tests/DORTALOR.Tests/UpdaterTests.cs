@@ -90,7 +90,8 @@ public class UpdaterTests : IAsyncLifetime
     [Fact]
     public async Task ProductUpdateDownloadsFromThePatchUrlDeletesRemovedAndLeavesIgnoredFiles()
     {
-        string target = Path.Combine(Constants.StartupPath, Constants.DefaultBotFolders[7]);
+        // The product's folder is not its default folder, and the files go where they were compared.
+        string target = bot;
         Directory.CreateDirectory(Path.Combine(target, "GUI"));
         File.WriteAllText(Path.Combine(target, "GUI", "old.lua"), "old");
         var files = new List<MinionFile>
@@ -99,7 +100,9 @@ public class UpdaterTests : IAsyncLifetime
             new("minion.cfg", "MinionFiles") { RootUpdateFolder = "MinionFiles", Ignore = true },
             new("old.lua", "GUI") { RootUpdateFolder = "GUI", DeleteMe = true },
         };
-        var vm = new UpdaterViewModel(null, null);
+        var store = new StoreViewModel(null, new ShoppingCartStoreViewModel());
+        store.MinionProducts.Add(new MinionProduct { Id = 7, Settings = new ProductSettings { Path = target } });
+        var vm = new UpdaterViewModel(store, null);
         try
         {
             await vm.UpdateFilesAysnc(new UpdateEntryModel(7, "GW2", target, true, files));
@@ -113,6 +116,23 @@ public class UpdaterTests : IAsyncLifetime
         {
             Directory.Delete(target, true);
         }
+    }
+
+    [Fact]
+    public async Task CheckListsEveryInstalledProduct()
+    {
+        var store = new StoreViewModel(null, new ShoppingCartStoreViewModel());
+        foreach (var id in new[] { 7, 8 })
+        {
+            var path = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(path, "LuaMods"));
+            store.MinionProducts.Add(new MinionProduct { Id = id, Settings = new ProductSettings { Path = path } });
+        }
+        var vm = new UpdaterViewModel(store, null);
+
+        await vm.CheckForUpdatesAsync(false);
+
+        Assert.Equal(new[] { 7, 8 }, vm.UpdateAvailableList.Select(e => e.ID).Where(id => id != 0));
     }
 
     [Fact]
@@ -139,6 +159,12 @@ public class UpdaterTests : IAsyncLifetime
 
         Assert.False(File.Exists(hash));
         Assert.Equal(4, (await vm.UpdateBotFilesAsync(Product(), false)).Count);
+
+        // A file the host no longer has crashes the tool during an update, which then ends.
+        var tool = await MinionToolhelper.CreateAsync();
+        tool.SetBasePath(bot);
+        await tool.UpdateFiles([new("gone.lua", "GUI") { RootUpdateFolder = "GUI" }]).WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal((MinionToolhelper.MTErrorCodes.ToolCrashed, false), (tool.CurrentErrorCode, tool.UpdatingNow));
     }
 
     [Fact]

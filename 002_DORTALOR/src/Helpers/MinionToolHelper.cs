@@ -367,6 +367,7 @@ namespace DORTALOR.Helpers
                 file.Status = "Removed";
                 file.DeleteMe = true;
                 filelist.Add(file);
+                filelistToDelete.Add(file);
             }
             else if (e.StartsWith("[m]"))
             {
@@ -644,12 +645,17 @@ namespace DORTALOR.Helpers
                 SetFolder(folder, false);
                 SendCommand("update");
 
-                while (!UpdateDone)
+                // A tool that exits or crashes sends no end mark, so its error code ends the wait.
+                while (!UpdateDone && CurrentErrorCode == MTErrorCodes.None)
                 {
                     await Task.Delay(5);
                 }
 
                 UpdateDone = false;
+                if (CurrentErrorCode == MTErrorCodes.ToolCrashed)
+                {
+                    break;
+                }
             }
 
             UpdatingNow = false;
@@ -692,7 +698,7 @@ namespace DORTALOR.Helpers
                     }
 
                     whyitfailwhenallfieldsareset.Append(file.FullPath);
-                    if (s + 1 < localFiles.Count())
+                    if (s + 1 < localFiles.Count(f => !f.DeleteMe))
                     {
                         whyitfailwhenallfieldsareset.Append("|");
                     }
@@ -703,12 +709,16 @@ namespace DORTALOR.Helpers
                 {
                     SendCommand("updatefiles " + whyitfailwhenallfieldsareset.ToString());
 
-                    while (!UpdateDone)
+                    while (!UpdateDone && CurrentErrorCode == MTErrorCodes.None)
                     {
                         await Task.Delay(5);
                     }
 
                     UpdateDone = false;
+                    if (CurrentErrorCode == MTErrorCodes.ToolCrashed)
+                    {
+                        break;
+                    }
                 }
             }
 
@@ -755,12 +765,16 @@ namespace DORTALOR.Helpers
                 {
                     SendCommand("deletefiles " + whyitfailwhenallfieldsareset.ToString());
 
-                    while (!UpdateDone)
+                    while (!UpdateDone && CurrentErrorCode == MTErrorCodes.None)
                     {
                         await Task.Delay(5);
                     }
 
                     UpdateDone = false;
+                    if (CurrentErrorCode == MTErrorCodes.ToolCrashed)
+                    {
+                        break;
+                    }
                 }
             }
 

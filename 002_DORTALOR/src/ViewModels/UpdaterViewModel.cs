@@ -1,8 +1,8 @@
 /*
  * Runs update checks and installs for the launcher itself, each locally installed product and the
  * products' add-ons. A check rebuilds UpdateAvailableList in three timed phases: launcher files
- * first, then product files in parallel, then add-ons in parallel. An install walks that list for
- * products, then add-ons, then the launcher, and then clears it. UpdateInProgress and
+ * first, then product files one after another, then add-ons in parallel. An install walks that
+ * list for products, then add-ons, then the launcher, and then clears it. UpdateInProgress and
  * UpdateCheckRunning keep checks and installs from overlapping, and _fileTransferInProgress lets
  * only one file comparison or download run at a time. The UpdateWasSuccesfull setting carries a
  * failed download over to the next run, which then discards stored hashes.
@@ -274,32 +274,31 @@ public partial class UpdaterViewModel : ObservableObject
             if (_storeViewModel.MinionProducts != null)
             {
                 watch.Restart();
-                // Every product with a usable local path is checked at the same time. Each task
-                // catches its own exception, so one failing product cannot fault the Task.WhenAll
-                // of the whole phase.
-                await Task.WhenAll(_storeViewModel.MinionProducts.Where(p => p.LocalPathOk)
-                    .Select(async product =>
+                // Every product with a usable local path is checked, one after another, since
+                // UpdateBotFilesAsync returns an empty list while another comparison runs. Each
+                // check catches its own exception, so one failing product does not end the phase.
+                foreach (var product in _storeViewModel.MinionProducts.Where(p => p.LocalPathOk))
+                {
+                    try
                     {
-                        try
+                        if (UpdateAvailableList.All(e => !(e.ID == product.Id)))
                         {
-                            if (UpdateAvailableList.All(e => !(e.ID == product.Id)))
+                            // Passing false only compares files; nothing is downloaded here.
+                            var changedFileList = await UpdateBotFilesAsync(product, false);
+
+                            if (changedFileList.Any())
                             {
-                                // Passing false only compares files; nothing is downloaded here.
-                                var changedFileList = await UpdateBotFilesAsync(product, false);
+                                UpdateAvailableList.Add(new UpdateEntryModel(product.Id, product.Name, product.Settings.Path, true, changedFileList));
 
-                                if (changedFileList.Any())
-                                {
-                                    UpdateAvailableList.Add(new UpdateEntryModel(product.Id, product.Name, product.Settings.Path, true, changedFileList));
-
-                                    LogManager.GetLogger("Updater").Warn($"Update available for {product.Name}");
-                                }
+                                LogManager.GetLogger("Updater").Warn($"Update available for {product.Name}");
                             }
                         }
-                        catch (Exception ex)
-                        {
-                            LogManager.GetLogger("Updater").Error($"Error updating product {product.Name}: {ex.Message}");
-                        }
-                    }));
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.GetLogger("Updater").Error($"Error updating product {product.Name}: {ex.Message}");
+                    }
+                }
                 watch.Stop();
                 minionProductTime = watch.ElapsedMilliseconds;
             }
@@ -514,12 +513,10 @@ public partial class UpdaterViewModel : ObservableObject
 
     public async Task UpdateFilesAysnc(UpdateEntryModel ul)
     {
-        // ul.ID indexes both PatcherURLs and DefaultBotFolders, so it must be a product ID that
-        // both contain. The target is the default folder under the startup path, not
-        // product.Settings.Path.
+        // ul.ID indexes PatcherURLs, so it must be a product ID that it contains. The target is
+        // the product's own folder (product.Settings.Path), where the check compared the files.
         var patchUrl = ConstantsPatcher.PatcherURLs[ul.ID];
-        var pathName = Constants.DefaultBotFolders[ul.ID];
-        string fullpath = Path.Combine(Constants.StartupPath, pathName);
+        string fullpath = _storeViewModel.MinionProducts.First(p => p.Id == ul.ID).Settings.Path;
 
 
         // The success flag stays false while files download, and files marked Ignore are left out.
@@ -546,7 +543,7 @@ public partial class UpdaterViewModel : ObservableObject
             // A new helper is created for each call, sized by the UpdateWorkers setting. Without a
             // valid patch URL, the method returns the empty list.
             MinionToolhelper toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
-            if (!toolHelper.HasValidUrl)
+            if (toolHelper?.HasValidUrl != true)
             {
                 LogManager.GetLogger("Updater").Error($"Unable to connect to patch server files.");
 
@@ -627,7 +624,7 @@ public partial class UpdaterViewModel : ObservableObject
             _fileTransferInProgress = true;
 
             MinionToolhelper toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
-            if (!toolHelper.HasValidUrl)
+            if (toolHelper?.HasValidUrl != true)
             {
                 LogManager.GetLogger("Updater").Error($"Unable to connect to patch server files.");
                 return updateFiles;
@@ -652,9 +649,10 @@ public partial class UpdaterViewModel : ObservableObject
             if (doUpdate && updateFiles.Any())
             {
                 MinionToolhelper toolHelperUpdateDortaLor = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers, false);
-                if (!toolHelperUpdateDortaLor.HasValidUrl)
+                if (toolHelperUpdateDortaLor?.HasValidUrl != true)
                 {
                     LogManager.GetLogger("Updater").Error($"Unable to connect to patch server files.");
+                    return updateFiles;
                 }
                 toolHelperUpdateDortaLor.SetBasePath(Constants.StartupPath);
                 // UpdateDortaLorFiles is called without awaiting, and the method then returns the
