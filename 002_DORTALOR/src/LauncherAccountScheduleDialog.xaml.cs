@@ -3,8 +3,8 @@
  * day combo from DayOfWeek. In edit mode they also copy the schedule's start hour and minute into
  * StartTimeHour and StartTimeMinute, which the text boxes bind to. Save first runs ScheduleValid,
  * which builds StartTime from those two values and copies the chosen day into CurrentSchedule. It
- * then adds the schedule under the account-list lock and the account's write lock, and refreshes
- * both the launcher list and the details view's schedules. Delete removes the schedule under the
+ * then adds the schedule under the account-list lock and the account's write lock, saves the
+ * account list, and refreshes both the launcher list and the details view's schedules. Delete removes the schedule under the
  * same locks and saves the account list.
  */
 using FirstFloor.ModernUI.Windows;
@@ -184,6 +184,8 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
 
                 _currentLauncherAccountDetails.CurrentLauncherAccount.WUnlock();
             }
+
+            App.ServiceProvider.GetRequiredService<LauncherViewModel>().SaveAccountList();
         }
 
         App.ServiceProvider.GetRequiredService<LauncherViewModel>().RefreshLauncherAccountList();

@@ -120,9 +120,9 @@ namespace DORTALOR
         }
 
         /// <summary>
-        /// Gives false when disabled or on a different local weekday, unless AllDays is set;
-        /// otherwise it compares only clock times. For example, start 22:00 with Duration 60 gives
-        /// true at 22:30.
+        /// Gives false when disabled or when the window did not start on its weekday, unless
+        /// AllDays is set; otherwise it compares only clock times. For example, start 22:00 with
+        /// Duration 60 gives true at 22:30, and Duration 180 still gives true at 00:30 next day.
         /// </summary>
         public bool ShouldRun()
         {
@@ -131,13 +131,16 @@ namespace DORTALOR
                 return false;
             }
 
-            if (AllDays || DayOfWeek == DateTime.Now.DayOfWeek)
+            // Before the start time of day, the window that counts began the day before and may
+            // run past midnight.
+            bool startedYesterday = DateTime.Now.TimeOfDay < StartTime.TimeOfDay;
+            if (AllDays || DayOfWeek == DateTime.Now.AddDays(startedYesterday ? -1 : 0).DayOfWeek)
             {
-                // Both times go onto the same fixed date, so subtracting them compares only the
-                // time of day.
+                // Both times go onto fixed dates, the start on the first and now on the first or,
+                // after midnight, the second, so subtracting them compares only times of day.
                 DateTime startTime = new DateTime(2000, 01, 01, StartTime.Hour, StartTime.Minute, StartTime.Second);
 
-                DateTime nowTime = new DateTime(2000, 01, 01, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+                DateTime nowTime = new DateTime(2000, 01, startedYesterday ? 2 : 1, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
 
                 DateTime endTime = startTime.Add(TimeSpan.FromMinutes(Duration));
 

@@ -130,6 +130,8 @@ public class LauncherTests
     [Fact]
     public async Task OpenScheduleStartsAccountAndFrozenGameIsEnded()
     {
+        // A window that began yesterday and runs past midnight is still open.
+        Assert.True(new ScheduleObject { DayOfWeek = DateTime.Now.AddMinutes(-1410).DayOfWeek, StartTime = DateTime.Now.AddMinutes(30), Duration = 1439 }.ShouldRun());
         DortaLorSettings.Instance.FrozenTime = 3;
         DortaLorSettings.Instance.LaunchIntervall = 600;
         var vm = new LauncherViewModel();

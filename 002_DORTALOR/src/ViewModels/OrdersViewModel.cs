@@ -217,12 +217,16 @@ namespace DORTALOR.ViewModels
                 return;
             }
 
+            // Paused until this tick has finished, so a slow fetch or install never lets the next
+            // tick handle the same order again.
+            orderDispatcherTimer.Stop();
             foreach (var orderProcessing in ordersProcessing)
             {
-                // An order registered at time t stops being polled on the first tick after t plus
-                // five minutes.
+                // An order registered at time t stops being polled, and shows as no longer
+                // processing, on the first tick after t plus five minutes.
                 if (orderProcessing.Value < DateTime.Now)
                 {
+                    Orders.Single(p => p.Header.OrderId == orderProcessing.Key).Header.OrderProcessing = false;
                     toRemove.Add(orderProcessing.Key);
                     continue;
                 }
@@ -275,6 +279,7 @@ namespace DORTALOR.ViewModels
             {
                 await App.ServiceProvider.GetRequiredService<StoreViewModel>().UpdateProductDataAsync();
             }
+            orderDispatcherTimer.Start();
         }
 
         /// <summary>

@@ -757,12 +757,19 @@ namespace DORTALOR.ViewModels
             if (!isRefreshing)
             {
                 isRefreshing = true;
-                await Task.WhenAll(
-                    UpdateDataTask(false)
-                    , UpdateKeycodesAsync()
-                );
-                OnPropertyChanged(nameof(ShowPage));
-                isRefreshing = false;
+                try
+                {
+                    await Task.WhenAll(
+                        UpdateDataTask(false)
+                        , UpdateKeycodesAsync()
+                    );
+                    OnPropertyChanged(nameof(ShowPage));
+                }
+                finally
+                {
+                    // Cleared on failure too, so a failed refresh does not block every later one.
+                    isRefreshing = false;
+                }
                 return true;
             }
             return false;
@@ -778,8 +785,14 @@ namespace DORTALOR.ViewModels
             // Setting isRefreshing makes any UpdateProductDataAsync call made in the meantime
             // return false.
             isRefreshing = true;
-            await UpdateDataTask(true);
-            isRefreshing = false;
+            try
+            {
+                await UpdateDataTask(true);
+            }
+            finally
+            {
+                isRefreshing = false;
+            }
         }
 
         /// <summary>
@@ -885,11 +898,9 @@ namespace DORTALOR.ViewModels
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 // Runs on the UI thread because setting SelectedMinionProduct notifies bindings.
-                // The first product is chosen when none is selected or when exactly one exists.
-                if (SelectedMinionProduct == null || MinionProducts.Count == 1)
-                {
-                    SelectedMinionProduct = MinionProducts.FirstOrDefault();
-                }
+                // The selection moves to the new object of the same product; the first product is
+                // chosen when none is selected or the selected one is gone.
+                SelectedMinionProduct = MinionProducts.FirstOrDefault(p => p.Id == SelectedMinionProduct?.Id) ?? MinionProducts.FirstOrDefault();
             });
 
             return true;
