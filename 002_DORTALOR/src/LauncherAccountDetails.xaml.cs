@@ -289,9 +289,10 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
             saveFileDialog.Filter = DORTALOR.Core.Resources.Languages.Resources.GameExecutable + "|*.exe";
 
             MinionProduct selectedProduct = cbAvailableProducts.SelectedItem as MinionProduct;
-            // Both conditions must hold. The else branch runs when the picker is not confirmed
-            // with OK or when CorrectExeSelected rejects the chosen file.
-            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK && CorrectExeSelected(selectedProduct, saveFileDialog.FileName))
+            // Both conditions must hold. The error branch runs only when the picker is confirmed
+            // with OK and CorrectExeSelected rejects the chosen file; a cancelled picker does nothing.
+            var dialogResult = saveFileDialog.ShowDialog();
+            if (dialogResult == System.Windows.Forms.DialogResult.OK && CorrectExeSelected(selectedProduct, saveFileDialog.FileName))
             {
                 CurrentLauncherAccount.PathToExe = saveFileDialog.FileName;
 
@@ -308,7 +309,7 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
                     DortaLorSettings.Instance.SaveSettings();
                 }
             }
-            else
+            else if (dialogResult == System.Windows.Forms.DialogResult.OK)
             {
                 // Tells the user which exe each product expects; products other than these three
                 // get no message.

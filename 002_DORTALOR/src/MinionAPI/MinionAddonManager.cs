@@ -98,13 +98,14 @@ namespace MinionAPI
                     // on disk.
                     addon.LocalAddon.Header = await Task.Run(() => PAFHeader.Read(addon.LocalAddon.LocalPath));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogManager.GetLogger("MAPI").Error($"Error updating {addon.Name}: {ex.Message}");
                 }
             }
 
             // Runs whether or not the write succeeded, because any I/O or header error above is
-            // swallowed.
+            // only logged.
             addon.RaiseNeedsUpdate();
         }
 

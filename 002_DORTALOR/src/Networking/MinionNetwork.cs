@@ -55,9 +55,9 @@ namespace DORTALOR.Networking
                     .Build();
 
                 Console.WriteLine("Starting MinionServer...");
-                // RunAsync completes only when the host shuts down, so the task returned by
-                // StartAsync stays pending for as long as the server runs.
-                await serverHost.RunAsync();
+                // RunAsync completes only when the host shuts down or the token is cancelled, so
+                // the task returned by StartAsync stays pending for as long as the server runs.
+                await serverHost.RunAsync(cancellationToken);
             }
             catch (Exception ex)
             {

@@ -173,7 +173,7 @@ namespace DORTALOR.ViewModels
                 request.Timeout = 5000;
                 request.Headers.Add("Accept-Language:de-de,de;q=0.8,en-us;q=0.5,en;q=0.3");
 
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var res = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 var htmlDocument = new HtmlDocument();
 

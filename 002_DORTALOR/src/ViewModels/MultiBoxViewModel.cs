@@ -344,16 +344,18 @@ namespace DORTALOR.ViewModels
                 // Profile files are named after the profile; for example, name Raid gives
                 // MBox_Raid.xml inside Constants.SettingsPath.
                 var path = Constants.SettingsPath + "\\MBox_" + name + ".xml";
-                // The list is cleared before the file check and outside the lock, so a missing
-                // file loads an empty profile and a read error leaves the list empty or partly
-                // filled.
-                MBoxList.Clear();
+                // The list is cleared before the file check, so a missing file loads an empty
+                // profile and a read error leaves the list empty or partly filled.
+                lock (_mBoxListLock)
+                {
+                    MBoxList.Clear();
+                }
                 if (File.Exists(path))
                 {
                     lock (_mBoxListLock)
                     {
                         var serializer = new XmlSerializer(typeof(List<MultiBoxDetails>));
-                        TextReader reader = new StreamReader(path);
+                        using TextReader reader = new StreamReader(path);
                         // The file holds only the MultiBoxDetails of each unit; a new MultiBoxUnit
                         // is built from each entry in file order, so the first entry becomes the
                         // primary unit.

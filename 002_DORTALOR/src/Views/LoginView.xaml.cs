@@ -298,10 +298,10 @@ namespace DORTALOR.Views
 
         private void pwBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && btnLogin.IsEnabled)
             {
                 // Enter in the password box reuses the click handler, including its empty-field
-                // check; the call is not awaited.
+                // check, unless a sign-in is already running; the call is not awaited.
                 btnLogin_Click(this, new RoutedEventArgs());
             }
         }
