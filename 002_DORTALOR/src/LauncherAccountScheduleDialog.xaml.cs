@@ -4,8 +4,8 @@
  * StartTimeHour and StartTimeMinute, which the text boxes bind to. Save first runs ScheduleValid,
  * which builds StartTime from those two values and copies the chosen day into CurrentSchedule. It
  * then adds the schedule under the account-list lock and the account's write lock, saves the
- * account list, and refreshes both the launcher list and the details view's schedules. Delete removes the schedule under the
- * same locks and saves the account list.
+ * account list, and refreshes both the launcher list and the details view's schedules. Delete
+ * removes the schedule under the same locks and saves the account list.
  */
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
