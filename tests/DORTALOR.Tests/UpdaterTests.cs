@@ -3,6 +3,9 @@ using DORTALOR.Helpers;
 using DORTALOR.Settings;
 using DORTALOR.ViewModels;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using MinionAPI;
 using Xunit;
 
 namespace DORTALOR.Tests;
@@ -136,6 +139,36 @@ public class UpdaterTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task CheckInstallsNoAddonIntoAProductThatIsNotInstalled()
+    {
+        MinionAddonManager.Instance.InitSSL();
+        Assert.Equal("ok", (await MinionAddonManager.Instance.DoLoginAsync("tester", "minion-pass")).result);
+        var store = new StoreViewModel(null, new ShoppingCartStoreViewModel());
+        // The product's folder has no LuaMods: the product is not installed there.
+        var product = new MinionProduct { Id = 8, Settings = new ProductSettings { Path = bot } };
+        product.Addons.Add(new MinionAddon { Id = 101, Name = "HMax ACR Pack", AddonUUid = "a0000000-0000-4000-8000-000000000101", ParentProduct = product });
+        store.MinionProducts.Add(product);
+
+        await new UpdaterViewModel(store, null).CheckForUpdatesAsync(false);
+
+        Assert.False(product.Addons[0].Installed);
+    }
+
+    [Fact]
+    public async Task BotIsNotInstalledWhileACheckRuns()
+    {
+        var product = Product();
+        product.Id = 7;
+        var vm = new UpdaterViewModel(null, null);
+
+        var check = vm.CheckForUpdatesAsync(false);
+        await vm.InstallBot(product);
+        await check;
+
+        Assert.Equal(bot, product.Settings.Path);
+    }
+
+    [Fact]
     public async Task CheckSkipsGeoFilesUnlessNavGeoIsOn()
     {
         File.WriteAllText(Path.Combine(hostFiles, "Navigation", "Maps", "1.geo"), "geo");
@@ -168,10 +201,38 @@ public class UpdaterTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task NoToolHelperWithoutReachableHost()
+    public async Task NoToolHelperWithoutReachableHostOrWholeToolDownload()
     {
         Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", "http://127.0.0.1:1");
 
         Assert.Null(await MinionToolhelper.CreateAsync());
+
+        // A host whose tool download breaks off: no part of the tool is left to be taken for it.
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        await using var host = builder.Build();
+        host.MapMethods("/DortaLor.csm", ["HEAD"], () => Results.Ok());
+        host.MapGet("/DortaLor/minionmultitool.exe", async context =>
+        {
+            // The connection ends after 2 of the 1000 bytes announced.
+            context.Response.ContentLength = 1000;
+            await context.Response.WriteAsync("MZ");
+            await context.Response.Body.FlushAsync();
+            await Task.Delay(500);
+            context.Abort();
+        });
+        await host.StartAsync();
+        Environment.SetEnvironmentVariable("DORTALOR_STUB_URL", host.Urls.First());
+        var old = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            Assert.Null(await MinionToolhelper.CreateAsync());
+            Assert.False(File.Exists(MinionToolhelper.exeName + ".exe"));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = old;
+        }
     }
 }

@@ -166,6 +166,8 @@ namespace DORTALOR.Helpers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error downloading tool: " + ex.Message);
+                    // A part-written tool would count as present on the next run.
+                    File.Delete(toolPath);
                     return false;
                 }
             }
@@ -416,7 +418,7 @@ namespace DORTALOR.Helpers
                     }
                 }
 
-                WriteLog(string.Format("{0} MB/s", (avgBytesPerSec / 10000000.0).ToString("0.00")));
+                WriteLog(string.Format("{0} MB/s", (avgBytesPerSec / 1000000.0).ToString("0.00")));
             }
             //List of files we need to download is set
             //could be 0 or more, depending on if we have generated hashes 
@@ -804,7 +806,14 @@ namespace DORTALOR.Helpers
                 var processes = Process.GetProcessesByName(exeName);
                 foreach (var process in processes)
                 {
-                    process.Kill();
+                    // One process that cannot be killed does not keep the others running.
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             catch (Exception)

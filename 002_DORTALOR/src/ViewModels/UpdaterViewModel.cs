@@ -308,14 +308,15 @@ public partial class UpdaterViewModel : ObservableObject
                 watch.Restart();
                 // Second pass over the products. It checks in parallel every add-on that is
                 // enabled and owned and whose product has a usable path, plus the one add-on
-                // matched by name, which is checked regardless of those flags.
+                // matched by name, which is checked regardless of those flags as long as its
+                // product has a usable path.
                 await Task.WhenAll(
                 _storeViewModel.MinionProducts
                     .Where(mp => mp.Addons.Count > 0)
                     .SelectMany(mp =>
                         mp.Addons
                             .Where(ma => (ma.Enabled == 1 && mp.LocalPathOk && ma.Owned) 
-                                ||  ma.Name == "HMax ACR Pack")
+                                || (ma.Name == "HMax ACR Pack" && mp.LocalPathOk))
                             .Select(async ma =>
                             {
                                 try
@@ -534,6 +535,7 @@ public partial class UpdaterViewModel : ObservableObject
         if (_fileTransferInProgress)
             return updateFilesList;
 
+        MinionToolhelper toolHelper = null;
         try
         {
             _fileTransferInProgress = true;
@@ -542,7 +544,7 @@ public partial class UpdaterViewModel : ObservableObject
 
             // A new helper is created for each call, sized by the UpdateWorkers setting. Without a
             // valid patch URL, the method returns the empty list.
-            MinionToolhelper toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
+            toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
             if (toolHelper?.HasValidUrl != true)
             {
                 LogManager.GetLogger("Updater").Error($"Unable to connect to patch server files.");
@@ -595,9 +597,6 @@ public partial class UpdaterViewModel : ObservableObject
                 await toolHelper.UpdateFiles(updateFilesList);
                 DortaLorSettings.Instance.UpdateWasSuccesfull = true;
             }
-
-
-            toolHelper.Quit();
         }
         catch (Exception ex)
         {
@@ -605,7 +604,8 @@ public partial class UpdaterViewModel : ObservableObject
         }
         finally
         {
-            // Released in finally, which also covers the early returns inside the try.
+            // Released in finally, which also covers the early returns and errors inside the try.
+            toolHelper?.Quit();
             _fileTransferInProgress = false;
         }
         // Returns whatever was found, even after a logged error, so the result may be empty.
@@ -619,11 +619,12 @@ public partial class UpdaterViewModel : ObservableObject
         if (_fileTransferInProgress)
             return updateFiles;
 
+        MinionToolhelper toolHelper = null;
         try
         {
             _fileTransferInProgress = true;
 
-            MinionToolhelper toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
+            toolHelper = await MinionToolhelper.CreateAsync(DortaLorSettings.Instance.UpdateWorkers);
             if (toolHelper?.HasValidUrl != true)
             {
                 LogManager.GetLogger("Updater").Error($"Unable to connect to patch server files.");
@@ -666,6 +667,8 @@ public partial class UpdaterViewModel : ObservableObject
         }
         finally
         {
+            // The checking helper also ends when its check throws.
+            toolHelper?.Quit();
             _fileTransferInProgress = false;
         }
         return updateFiles;
@@ -681,7 +684,9 @@ public partial class UpdaterViewModel : ObservableObject
     /// </summary>
     public async Task InstallBot(MinionProduct product)
     {
-        if (UpdateInProgress)
+        // Not during a check either: its comparison holds the file transfer, and the download below
+        // would find nothing to do.
+        if (UpdateInProgress || UpdateCheckRunning)
             return;
 
         try
