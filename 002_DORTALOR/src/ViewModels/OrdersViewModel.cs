@@ -24,6 +24,7 @@ using DORTALOR.Core.Enum;
 using DORTALOR.Models;
 using MinionAPI;
 using Microsoft.Extensions.DependencyInjection;
+using NLog;
 
 namespace DORTALOR.ViewModels
 {
@@ -52,7 +53,7 @@ namespace DORTALOR.ViewModels
             orderDispatcherTimer.Tick += OrderDispatcherTimer_Tick;
 
             // Not awaited, so the constructor returns while Orders is still null; AddOrder ignores
-            // new orders until the load has finished.
+            // new orders until the load has finished or failed.
             InitializeAsync();
         }
 
@@ -319,35 +320,45 @@ namespace DORTALOR.ViewModels
         /// </summary>
         private async Task InitializeAsync()
         {
-            var orders = await MinionAddonManager.Instance.GetOrderList();
-            // History is limited to the 15 most recent orders
-            orders = orders.Where(p => p.Header.CurrentPaymentStatus != PaymentStatusEnum.PAYMENT_CANCELED && p.Header.CurrentPaymentStatus != PaymentStatusEnum.PAYMENT_EXPIRED)
-                .OrderByDescending(p => p.Header.OrderId).Take(15);
-
-            var ordersModel = App.mapper.Map<IEnumerable<OrderSummary>, IList<OrderSummaryModel>>(orders);
-            foreach (var order in ordersModel)
+            try
             {
-                // CryptoOnly is true when the ProductId of any item is in
-                // PaymentConstants.CryptoOnlyAddons.
-                order.Header.CryptoOnly = order.Items.Any(p => PaymentConstants.CryptoOnlyAddons.Contains(p.ProductId));
-                // Orders whose refund failed or was cancelled are shown as completed.
-                if (order.Header.CurrentPaymentStatus == PaymentStatusEnum.PAYMENT_REFUND_FAILED ||
-                    order.Header.CurrentPaymentStatus == PaymentStatusEnum.PAYMENT_REFUND_CANCELED)
+                var orders = await MinionAddonManager.Instance.GetOrderList();
+                // History is limited to the 15 most recent orders
+                orders = orders.Where(p => p.Header.CurrentPaymentStatus != PaymentStatusEnum.PAYMENT_CANCELED && p.Header.CurrentPaymentStatus != PaymentStatusEnum.PAYMENT_EXPIRED)
+                    .OrderByDescending(p => p.Header.OrderId).Take(15);
+
+                var ordersModel = App.mapper.Map<IEnumerable<OrderSummary>, IList<OrderSummaryModel>>(orders);
+                foreach (var order in ordersModel)
                 {
-                    order.Header.CurrentPaymentStatus = PaymentStatusEnum.PAYMENT_COMPLETED;
+                    // CryptoOnly is true when the ProductId of any item is in
+                    // PaymentConstants.CryptoOnlyAddons.
+                    order.Header.CryptoOnly = order.Items.Any(p => PaymentConstants.CryptoOnlyAddons.Contains(p.ProductId));
+                    // Orders whose refund failed or was cancelled are shown as completed.
+                    if (order.Header.CurrentPaymentStatus == PaymentStatusEnum.PAYMENT_REFUND_FAILED ||
+                        order.Header.CurrentPaymentStatus == PaymentStatusEnum.PAYMENT_REFUND_CANCELED)
+                    {
+                        order.Header.CurrentPaymentStatus = PaymentStatusEnum.PAYMENT_COMPLETED;
+                    }
+                    await MinionAddonManager.Instance.PopulateOrderIconAsync(order);
                 }
-                await MinionAddonManager.Instance.PopulateOrderIconAsync(order);
-            }
 
-            var firstOrder = ordersModel.FirstOrDefault();
-            if (firstOrder != null)
+                var firstOrder = ordersModel.FirstOrDefault();
+                if (firstOrder != null)
+                {
+                    // Only the newest order starts expanded.
+                    firstOrder.Header.Expanded = true;
+                }
+
+                // Assigned once at the end, so the view never sees a partly filled collection.
+                Orders = new ObservableCollection<OrderSummaryModel>(ordersModel);
+            }
+            catch (Exception ex)
             {
-                // Only the newest order starts expanded.
-                firstOrder.Header.Expanded = true;
+                // A failed load is logged and leaves an empty list, so orders placed later are
+                // still shown.
+                LogManager.GetLogger("Store").Error($"Unable to load the order list: {ex}");
+                Orders = new ObservableCollection<OrderSummaryModel>();
             }
-
-            // Assigned once at the end, so the view never sees a partly filled collection.
-            Orders = new ObservableCollection<OrderSummaryModel>(ordersModel);
         }
 
         /// <summary>
