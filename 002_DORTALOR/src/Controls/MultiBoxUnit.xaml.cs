@@ -424,11 +424,9 @@ namespace DORTALOR.Controls
 
                         if (originalStyle_standard != 0 || originalStyle_extended != 0)
                         {
-                            // The standard style comes back from the capture, while the extended
-                            // style is set to ExtendedWindowEdge alone rather than to the captured
-                            // extended value.
+                            // Both styles come back from the capture.
                             NativeMethods.SetWindowLong(hWnd, NativeMethods.WindowLongIndex.Style, originalStyle_standard);
-                            NativeMethods.SetWindowLong(hWnd, NativeMethods.WindowLongIndex.ExtendedStyle, NativeMethods.WindowStyleFlags.ExtendedWindowEdge);
+                            NativeMethods.SetWindowLong(hWnd, NativeMethods.WindowLongIndex.ExtendedStyle, originalStyle_extended);
                         }
 
                         // Clearing the captures means a later UpdateWindowLayout reads the styles

@@ -344,28 +344,28 @@ namespace DORTALOR.ViewModels
                 // Profile files are named after the profile; for example, name Raid gives
                 // MBox_Raid.xml inside Constants.SettingsPath.
                 var path = Constants.SettingsPath + "\\MBox_" + name + ".xml";
-                // The list is cleared before the file check, so a missing file loads an empty
-                // profile and a read error leaves the list empty or partly filled.
+                // The file is read before the list is cleared, so a missing file loads an empty
+                // profile and a read error leaves the current profile and its units as they were.
+                List<MultiBoxDetails> mbs = [];
+                if (File.Exists(path))
+                {
+                    var serializer = new XmlSerializer(typeof(List<MultiBoxDetails>));
+                    using TextReader reader = new StreamReader(path);
+                    // The file holds only the MultiBoxDetails of each unit; a new MultiBoxUnit
+                    // is built from each entry in file order, so the first entry becomes the
+                    // primary unit.
+                    mbs = (List<MultiBoxDetails>)serializer.Deserialize(reader);
+                    reader.Close();
+                }
                 lock (_mBoxListLock)
                 {
                     MBoxList.Clear();
-                }
-                if (File.Exists(path))
-                {
-                    lock (_mBoxListLock)
+                    foreach (var item in mbs)
                     {
-                        var serializer = new XmlSerializer(typeof(List<MultiBoxDetails>));
-                        using TextReader reader = new StreamReader(path);
-                        // The file holds only the MultiBoxDetails of each unit; a new MultiBoxUnit
-                        // is built from each entry in file order, so the first entry becomes the
-                        // primary unit.
-                        var mbs = (List<MultiBoxDetails>)serializer.Deserialize(reader);
-                        reader.Close();
-                        foreach (var item in mbs)
-                        {
-                            MBoxList.Add(new DORTALOR.Controls.MultiBoxUnit(item));
-                        }
+                        MBoxList.Add(new DORTALOR.Controls.MultiBoxUnit(item));
                     }
+                    // The remembered primary belonged to the old list.
+                    _lastSwitchedMBUnit = null;
                 }
 
                 // Reached even when no file exists, so a new profile becomes current with an empty
@@ -397,7 +397,7 @@ namespace DORTALOR.ViewModels
                     var serializer = new XmlSerializer(typeof(List<MultiBoxDetails>));
                     // The file is opened before the units are copied; the lock is held only for
                     // the copy, and serialization then works on that snapshot.
-                    TextWriter writer = new StreamWriter(Constants.SettingsPath + "\\MBox_" + CurrentProfile + ".xml");
+                    using TextWriter writer = new StreamWriter(Constants.SettingsPath + "\\MBox_" + CurrentProfile + ".xml");
                     List<MultiBoxDetails> list = [];
                     lock (_mBoxListLock)
                     {
@@ -505,36 +505,38 @@ namespace DORTALOR.ViewModels
         /// <param name="PID">This unit's PID.</param>
         public void UpdateUnitStatus(string UID, uint PID)
         {
+            DORTALOR.Controls.MultiBoxUnit? mb;
             lock (_mBoxListLock)
             {
                 // Units are matched by AccountUID rather than by name; an unknown UID does
                 // nothing.
-                var mb = MBoxList.FirstOrDefault(s => s.MBDetails.AccountUID == UID);
-                if (mb != null)
+                mb = MBoxList.FirstOrDefault(s => s.MBDetails.AccountUID == UID);
+            }
+            if (mb != null)
+            {
+                // All changes to the unit go through the dispatcher helper at normal priority,
+                // after the lookup above has released _mBoxListLock, which the UI thread may be
+                // waiting for.
+                DORTALOR.Helpers.DispatcherHelper.Invoke(() =>
                 {
-                    // All changes to the unit go through the dispatcher helper at normal priority,
-                    // while the lookup above runs under _mBoxListLock.
-                    DORTALOR.Helpers.DispatcherHelper.Invoke(() =>
+                    mb.pID = PID;
+                    // If no PID, weird stuff went wrong, so stop the unit
+                    if (mb.pID == 0)
                     {
-                        mb.pID = PID;
-                        // If no PID, weird stuff went wrong, so stop the unit
-                        if (mb.pID == 0)
-                        {
-                            // A PID of zero means no client process is attached, so the unit is
-                            // disconnected and autoconnect is skipped.
-                            mb.DisconnectUnit();
-                            return;
-                        }
+                        // A PID of zero means no client process is attached, so the unit is
+                        // disconnected and autoconnect is skipped.
+                        mb.DisconnectUnit();
+                        return;
+                    }
 
-                        // Else autoconnect to monitor
-                        if (mb.MBDetails.AutoConnect)
-                        {
-                            // With a nonzero PID the unit is started only when its saved details
-                            // ask for AutoConnect; otherwise it just keeps the new PID.
-                            mb.StartUnit();
-                        }
-                    }, DispatcherPriority.Normal);
-                }
+                    // Else autoconnect to monitor
+                    if (mb.MBDetails.AutoConnect)
+                    {
+                        // With a nonzero PID the unit is started only when its saved details
+                        // ask for AutoConnect; otherwise it just keeps the new PID.
+                        mb.StartUnit();
+                    }
+                }, DispatcherPriority.Normal);
             }
         }
 
@@ -616,12 +618,12 @@ namespace DORTALOR.ViewModels
                 // if not null and not the primary unit
                 if (mb != null && mb != mu)
                 {
-                    // if no last, it has to be the primary box
-                    if (_lastSwitchedMBUnit == null)
+                    // if no last, or the last was deleted since, it has to be the primary box
+                    if (_lastSwitchedMBUnit == null || !MBoxList.Any(s => s.MBDetails.AccountUID == _lastSwitchedMBUnit))
                     {
                         // _lastSwitchedMBUnit records the AccountUID of the unit that held the
-                        // primary slot before the first switch; nothing in this class clears it,
-                        // so every later switch runs through that unit.
+                        // primary slot before the first switch; only LoadProfile clears it, so
+                        // every later switch runs through that unit while it is in the list.
                         _lastSwitchedMBUnit = mb.MBDetails.AccountUID;
                         SwitchMultiBoxes(mb, mu);
                         // Move changes only the list position; the geometry is already swapped,
@@ -649,9 +651,9 @@ namespace DORTALOR.ViewModels
                     // Else switch to new primary.
                     SwitchMultiBoxes(MBoxList.First(s => s.MBDetails.AccountUID == _lastSwitchedMBUnit), mu);
                     // Otherwise the remembered unit, which now has the primary geometry, swaps
-                    // with the clicked unit. Both First lookups require a unit with the remembered
-                    // AccountUID to still be in the list, or they throw InvalidOperationException;
-                    // when the clicked unit is already first, nothing happens at all.
+                    // with the clicked unit. Both First lookups find the remembered unit, which
+                    // the check above keeps in the list; when the clicked unit is already first,
+                    // nothing happens at all.
                     MBoxList.Move(MBoxList.IndexOf(mu), 0);
                 }
             }
