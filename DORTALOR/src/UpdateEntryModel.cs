@@ -138,7 +138,7 @@ namespace DORTALOR
         /// Counts the navigation files: 350 of them give "350 …", or "0/350 …" when UpdateNav is
         /// off. An entry without a file list gets an empty label.
         /// </summary>
-        public string NavFileOmmitedLabel
+        public string NavFilesOmittedLabel
         {
             get
             {

@@ -193,10 +193,10 @@ public class StoreTests : IAsyncLifetime
         Assert.Equal(2, store.FilteredMinionKeyCodes.Count());
 
         changed.Clear();
-        store.SearchUnactivateKeyCodes = "eso";
+        store.SearchUnactivatedKeyCodes = "eso";
         Assert.Contains(nameof(StoreViewModel.FilteredUnactivatedKeyCodes), changed);
         Assert.Single(store.FilteredUnactivatedKeyCodes);
-        store.SearchUnactivateKeyCodes = "GW2";
+        store.SearchUnactivatedKeyCodes = "GW2";
         Assert.Empty(store.FilteredUnactivatedKeyCodes);
     }
 

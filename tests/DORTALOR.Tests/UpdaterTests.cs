@@ -108,7 +108,7 @@ public class UpdaterTests : IAsyncLifetime
         var vm = new UpdaterViewModel(store, null);
         try
         {
-            await vm.UpdateFilesAysnc(new UpdateEntryModel(7, "GW2", target, true, files));
+            await vm.UpdateFilesAsync(new UpdateEntryModel(7, "GW2", target, true, files));
 
             Assert.Equal(File.ReadAllText(Path.Combine(hostFiles, "GUI", "main.lua")), File.ReadAllText(Path.Combine(target, "GUI", "main.lua")));
             Assert.False(File.Exists(Path.Combine(target, "MinionFiles", "minion.cfg")));

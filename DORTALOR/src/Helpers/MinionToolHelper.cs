@@ -466,7 +466,7 @@ namespace DORTALOR.Helpers
                 string hashPath = currentBasePath + "/hashes/" + folder + ".csm";
                 if (File.Exists(hashPath))
                 {
-                    if (UpdateHelper.IsFileAccesable(hashPath))
+                    if (UpdateHelper.IsFileAccessible(hashPath))
                         File.Delete(hashPath);
                 }
             }
@@ -482,7 +482,7 @@ namespace DORTALOR.Helpers
                 string hashPath = currentBasePath + "/hashes/" + folderName + ".csm";
                 if (File.Exists(hashPath))
                 {
-                    if (UpdateHelper.IsFileAccesable(hashPath))
+                    if (UpdateHelper.IsFileAccessible(hashPath))
                         File.Delete(hashPath);
                 }
             }
@@ -499,7 +499,7 @@ namespace DORTALOR.Helpers
 
             if (File.Exists(hashPath))
             {
-                if (UpdateHelper.IsFileAccesable(hashPath))
+                if (UpdateHelper.IsFileAccessible(hashPath))
                     File.Delete(hashPath);
             }
         }
@@ -692,7 +692,7 @@ namespace DORTALOR.Helpers
                         var localpath = Path.Combine(currentBasePath, file.RootUpdateFolder, file.FullPath);
                         if (File.Exists(localpath))
                         {
-                            if (UpdateHelper.IsFileAccesable(localpath))
+                            if (UpdateHelper.IsFileAccessible(localpath))
                                 File.Delete(localpath);
                         }
 

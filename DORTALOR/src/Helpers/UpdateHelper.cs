@@ -45,7 +45,7 @@ namespace DORTALOR.Helpers
                 string localPath = Path.Combine(targetPath, file.RootUpdateFolder, file.FullPath);
                 if (file.DeleteMe)
                 {
-                    if (File.Exists(localPath) && IsFileAccesable(localPath))
+                    if (File.Exists(localPath) && IsFileAccessible(localPath))
                         File.Delete(localPath);
                     continue;
                 }
@@ -63,7 +63,7 @@ namespace DORTALOR.Helpers
             return new DirectoryInfo(botPath).GetFiles("*.paf", SearchOption.AllDirectories);
         }
 
-        public static bool IsFileAccesable(string path)
+        public static bool IsFileAccessible(string path)
         {
             try
             {

@@ -168,7 +168,7 @@ namespace MinionAPI
         /// Returns null instead of throwing when the service can't build the purchase link; the
         /// error is logged at Debug level.
         /// </summary>
-        public Uri GetAddonPuchaseUrl(MinionAddon addon)
+        public Uri GetAddonPurchaseUrl(MinionAddon addon)
         {
             try
             {
@@ -264,19 +264,19 @@ namespace MinionAPI
                 // WhenAll then waits for them all.
                 Task<IEnumerable<AddonTag>> tagsTask = minionService.GetTagsAsync();
                 Task<IEnumerable<TrialInfo>> trialsTask = minionService.GetTrialsAsync();
-                Task<List<MinionAddon>> regulardAddonsTask = minionService.GetMinionAddonsAsync();
+                Task<List<MinionAddon>> regularAddonsTask = minionService.GetMinionAddonsAsync();
                 // With beta add-ons turned off, an empty list stands in, so the merge below never
                 // replaces anything.
                 Task<List<MinionAddon>> betaAddonsTask = DortaLorSettings.Instance.UseBetaAddons ? minionService.GetMinionAddonsBetaAsync() : Task.FromResult(new List<MinionAddon>());
-                await Task.WhenAll(tagsTask, trialsTask, regulardAddonsTask, betaAddonsTask);
+                await Task.WhenAll(tagsTask, trialsTask, regularAddonsTask, betaAddonsTask);
 
                 var tags = await tagsTask;
                 var trialsInfo = await trialsTask;
-                var regulardAddons = await regulardAddonsTask;
+                var regularAddons = await regularAddonsTask;
                 var betaAddons = await betaAddonsTask;
 
                 var addons = new List<MinionAddon>();
-                foreach (var addon in regulardAddons)
+                foreach (var addon in regularAddons)
                 {
                     // A beta replaces the regular entry only when its UUID and product match and
                     // its version differs. If more than one beta matches, SingleOrDefault throws,

@@ -115,11 +115,11 @@ namespace DORTALOR.ViewModels
         /// </summary>
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(FilteredUnactivatedKeyCodes))]
-        private string searchUnactivateKeyCodes;
+        private string searchUnactivatedKeyCodes;
 
         /// <summary>
         /// Receives addons only after AddToCartAsync has finished its dependency check, or directly
-        /// through AddToCartNoDependancyCheck.
+        /// through AddToCartNoDependencyCheck.
         /// </summary>
         private readonly ShoppingCartStoreViewModel _shoppingCartStoreViewModel;
 
@@ -233,12 +233,12 @@ namespace DORTALOR.ViewModels
         {
             get
             {
-                if (!string.IsNullOrEmpty(SearchUnactivateKeyCodes))
+                if (!string.IsNullOrEmpty(SearchUnactivatedKeyCodes))
                 {
                     // With a search term, keys are ordered newest first by OrderDate and then
                     // filtered by prefix. Without one, the collection comes back in its stored
                     // order.
-                    return UnactivatedKeyCodes.OrderByDescending(p => p.OrderDate).Where(p => p.Key.StartsWith(SearchUnactivateKeyCodes, StringComparison.CurrentCultureIgnoreCase));
+                    return UnactivatedKeyCodes.OrderByDescending(p => p.OrderDate).Where(p => p.Key.StartsWith(SearchUnactivatedKeyCodes, StringComparison.CurrentCultureIgnoreCase));
                 }
                 return UnactivatedKeyCodes;
             }
@@ -258,7 +258,7 @@ namespace DORTALOR.ViewModels
                 //Filter out addons that are neither owned by the user nor on sale.
                 var filteredAddons = SelectedMinionProduct?.Addons?.Where(p =>  p.Name != "HMax ACR Pack" && (p.Owned || p.OnSale == 1)).OrderByDescending(p => p.Id);
                 //Filter out not owned upgrades without owned parent
-                var listWithoutuboundedUpgrades = MinionAddonListHelper.AddonListWithoutUnownedParentUpgrades(filteredAddons);
+                var listWithoutUnownedUpgrades = MinionAddonListHelper.AddonListWithoutUnownedParentUpgrades(filteredAddons);
                 // The default view (newest sort, all developers, all show-modes, at the All
                 // category) gets a curated list instead of a plain sort.
                 // TakeTopUniqueWithRemaining receives the filtered addons, a count of 20,
@@ -266,19 +266,19 @@ namespace DORTALOR.ViewModels
                 // itself.
                 if (FilterViewModel.SelectedSort == Resources.Newest && FilterViewModel.SelectedDeveloper == Resources.All && FilterViewModel.SelectedShowAddon == Resources.All && NavigatedCategories?.LastOrDefault()?.Name == "All")
                 {
-                    return TakeRandomFromList<MinionAddon>.TakeTopUniqueWithRemaining(listWithoutuboundedUpgrades?.Where(filter.Compile()) ?? Enumerable.Empty<MinionAddon>(), 20, addon => addon.Developer, addon => !addon.Owned)
+                    return TakeRandomFromList<MinionAddon>.TakeTopUniqueWithRemaining(listWithoutUnownedUpgrades?.Where(filter.Compile()) ?? Enumerable.Empty<MinionAddon>(), 20, addon => addon.Developer, addon => !addon.Owned)
                         ?? Enumerable.Empty<MinionAddon>();
                 }
                 // Any other combination falls back to a plain sort. Newest means descending Id, so
                 // addon 42 lists before addon 17.
                 if (FilterViewModel.SelectedSort == Resources.Newest)
                 {
-                    var temmp = listWithoutuboundedUpgrades?.Where(filter.Compile()).OrderByDescending(p => p.Id);
+                    var temmp = listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderByDescending(p => p.Id);
                     return (temmp ?? Enumerable.Empty<MinionAddon>());
                 }
                 else if (FilterViewModel.SelectedSort == Resources.Name)
                 {
-                    var temmp = listWithoutuboundedUpgrades?.Where(filter.Compile()).OrderBy(p => p.Name);
+                    var temmp = listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderBy(p => p.Name);
                     return (temmp ?? Enumerable.Empty<MinionAddon>());
                 }
                 // A sort value other than Newest or Name yields an empty list, not an unsorted
@@ -458,7 +458,7 @@ namespace DORTALOR.ViewModels
             }
         }
 
-        public void AddToCartNoDependancyCheck(MinionAddon addon)
+        public void AddToCartNoDependencyCheck(MinionAddon addon)
         {
             // This method is part of the "Move to Cart" button at the shopping cart.
             // When moving an item from the cart to the store, the cart could use

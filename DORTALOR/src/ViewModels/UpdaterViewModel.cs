@@ -41,7 +41,7 @@ public partial class UpdaterViewModel : ObservableObject
     /// add-on IDs. The list is cleared at the start of each check and after an install finishes.
     /// </summary>
     private MTObservableCollection<UpdateEntryModel> _updateAvailableList = [];
-    private CancellationTokenSource _updateCheckcancelationTokenSource = new CancellationTokenSource();
+    private CancellationTokenSource _updateCheckCancellationTokenSource = new CancellationTokenSource();
     /// <summary>
     /// Set while UpdateBotFilesAsync or UpdateDortaLorFilesAsync runs. A second call made in the
     /// meantime does not wait; it returns an empty list at once.
@@ -418,7 +418,7 @@ public partial class UpdaterViewModel : ObservableObject
                         if (_launcherViewModel.CanInstallUpdate(product))
                         {
                             UpdateInProgress = true;
-                            await UpdateFilesAysnc(updateEntry);
+                            await UpdateFilesAsync(updateEntry);
                         }
                         else
                         {
@@ -512,7 +512,7 @@ public partial class UpdaterViewModel : ObservableObject
         }
     }
 
-    public async Task UpdateFilesAysnc(UpdateEntryModel ul)
+    public async Task UpdateFilesAsync(UpdateEntryModel ul)
     {
         // ul.ID indexes PatcherURLs, so it must be a product ID that it contains. The target is
         // the product's own folder (product.Settings.Path), where the check compared the files.
@@ -588,7 +588,7 @@ public partial class UpdaterViewModel : ObservableObject
                 }
             }
 
-            // The download is bracketed by false and then true, as in UpdateFilesAysnc. The
+            // The download is bracketed by false and then true, as in UpdateFilesAsync. The
             // finished event is wired to UpdateHelper before UpdateFiles runs.
             if (doUpdate)
             {
@@ -675,7 +675,7 @@ public partial class UpdaterViewModel : ObservableObject
     }
     public void StopUpdateCheckTask()
     {
-        _updateCheckcancelationTokenSource?.Cancel();
+        _updateCheckCancellationTokenSource?.Cancel();
     }
 
     /// <summary>

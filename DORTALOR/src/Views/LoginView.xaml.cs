@@ -305,7 +305,7 @@ namespace DORTALOR.Views
                 btnLogin_Click(this, new RoutedEventArgs());
             }
         }
-        private void logiBox_KeyDown(object sender, KeyEventArgs e)
+        private void loginBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {
