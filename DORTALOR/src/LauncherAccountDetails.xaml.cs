@@ -99,11 +99,11 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
     /// </summary>
     public void RefreshScheduleObjects()
     {
-        var scheduleObjectClones = CurrentLauncherAccount.ScheduleObjects.ToList();
+        var scheduleObjects = CurrentLauncherAccount.ScheduleObjects.ToList();
         CurrentLauncherAccount.ScheduleObjects.Clear();
-        foreach (var cl in scheduleObjectClones)
+        foreach (var scheduleObject in scheduleObjects)
         {
-            CurrentLauncherAccount.ScheduleObjects.Add(cl);
+            CurrentLauncherAccount.ScheduleObjects.Add(scheduleObject);
         }
     }
 
@@ -278,23 +278,23 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
         {
             // A Windows Forms file picker, limited to a single existing .exe file by the filter
             // and checks.
-            System.Windows.Forms.OpenFileDialog saveFileDialog = new System.Windows.Forms.OpenFileDialog();
-            saveFileDialog.Title = DORTALOR.Core.Resources.Languages.Resources.SelectGameExe;
-            saveFileDialog.CheckFileExists = true;
-            saveFileDialog.CheckPathExists = true;
-            saveFileDialog.ReadOnlyChecked = false;
-            saveFileDialog.ValidateNames = true;
-            saveFileDialog.Multiselect = false;
-            saveFileDialog.DefaultExt = "*.exe";
-            saveFileDialog.Filter = DORTALOR.Core.Resources.Languages.Resources.GameExecutable + "|*.exe";
+            System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+            openFileDialog.Title = DORTALOR.Core.Resources.Languages.Resources.SelectGameExe;
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.CheckPathExists = true;
+            openFileDialog.ReadOnlyChecked = false;
+            openFileDialog.ValidateNames = true;
+            openFileDialog.Multiselect = false;
+            openFileDialog.DefaultExt = "*.exe";
+            openFileDialog.Filter = DORTALOR.Core.Resources.Languages.Resources.GameExecutable + "|*.exe";
 
             MinionProduct selectedProduct = cbAvailableProducts.SelectedItem as MinionProduct;
             // Both conditions must hold. The error branch runs only when the picker is confirmed
             // with OK and CorrectExeSelected rejects the chosen file; a cancelled picker does nothing.
-            var dialogResult = saveFileDialog.ShowDialog();
-            if (dialogResult == System.Windows.Forms.DialogResult.OK && CorrectExeSelected(selectedProduct, saveFileDialog.FileName))
+            var dialogResult = openFileDialog.ShowDialog();
+            if (dialogResult == System.Windows.Forms.DialogResult.OK && CorrectExeSelected(selectedProduct, openFileDialog.FileName))
             {
-                CurrentLauncherAccount.PathToExe = saveFileDialog.FileName;
+                CurrentLauncherAccount.PathToExe = openFileDialog.FileName;
 
                 // Update addon settings, so different accounts can use the same addon with a different exe/account (by using the same addon instance)
                 if (cbAvailableProducts.SelectedItem != null &&
@@ -304,7 +304,7 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
                     // cbAvailableProducts_SelectionChanged later copies into accounts whose path
                     // is invalid. The settings are then rebuilt from all store products and
                     // written.
-                    selectedProduct.Settings.ExePath = saveFileDialog.FileName;
+                    selectedProduct.Settings.ExePath = openFileDialog.FileName;
                     DortaLorSettings.Instance.ProductSettings = MinionAPI.MinionAddonManager.Instance.getSettings(App.ServiceProvider.GetRequiredService<ViewModels.StoreViewModel>().MinionProducts);
                     DortaLorSettings.Instance.SaveSettings();
                 }
@@ -316,22 +316,22 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
                 switch (selectedProduct.Id)
                 {
                     case (int)ProductEnum.GW2:
-                        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(saveFileDialog.FileName + " " + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathGW264, "Error", MessageBoxButton.OK);
+                        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(openFileDialog.FileName + " " + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathGW264, "Error", MessageBoxButton.OK);
                         break;
                     case (int)ProductEnum.FFXIV:
                         // The same test CorrectExeSelected uses to refuse the FFXIV exe inside a
                         // Chinese install, so the message points to that launcher instead.
-                        if (saveFileDialog.FileName.Contains("ffxiv_dx11") && IsFFChina(selectedProduct, saveFileDialog.FileName))
+                        if (openFileDialog.FileName.Contains("ffxiv_dx11") && IsFFChina(selectedProduct, openFileDialog.FileName))
                         {
-                            FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(saveFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathFFXIVCN, "Error", MessageBoxButton.OK);
+                            FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(openFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathFFXIVCN, "Error", MessageBoxButton.OK);
                         }
                         else
                         {
-                            FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(saveFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathFFXIV64, "Error", MessageBoxButton.OK);
+                            FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(openFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathFFXIV64, "Error", MessageBoxButton.OK);
                         }
                         break;
                     case (int)ProductEnum.ESO:
-                        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(saveFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathESO, "Error", MessageBoxButton.OK);
+                        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(openFileDialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + System.Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathESO, "Error", MessageBoxButton.OK);
                         break;
                 }
             }
@@ -500,9 +500,9 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
     private void btnEditSchedule_Click(object sender, RoutedEventArgs e)
     {
         // Editing works only on a ScheduleObject selected in the bound schedule list.
-        if (lstScheduleIPs.SelectedItem != null && lstScheduleIPs.SelectedItem is ScheduleObject)
+        if (lstSchedules.SelectedItem != null && lstSchedules.SelectedItem is ScheduleObject)
         {
-            ScheduleObject scheduleObject = lstScheduleIPs.SelectedItem as ScheduleObject;
+            ScheduleObject scheduleObject = lstSchedules.SelectedItem as ScheduleObject;
             FirstFloor.ModernUI.Windows.Controls.ModernDialog modernDialog = new FirstFloor.ModernUI.Windows.Controls.ModernDialog
             {
                 Title = DORTALOR.Core.Resources.Languages.Resources.EditSchedule,

@@ -41,7 +41,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
     {
     };
 
-    public LauncherAccountScheduleDialog(LauncherAccountDetails acc)
+    public LauncherAccountScheduleDialog(LauncherAccountDetails accountDetails)
     {
         InitializeComponent();
         // Enum.GetValues lists the days in value order with Sunday first, so SelectedIndex 0 below
@@ -49,7 +49,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
         cbDayOfWeek.ItemsSource = (from DayOfWeek day in Enum.GetValues(typeof(DayOfWeek))
                                    select day).Cast<DayOfWeek>();
         DataContext = this;
-        _currentLauncherAccountDetails = acc;
+        _currentLauncherAccountDetails = accountDetails;
         // A new schedule starts as running every day, which checks cbxRunEveryday through its
         // binding.
         CurrentSchedule.AllDays = true;
@@ -58,7 +58,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
         cbDayOfWeek.SelectedIndex = 0;
     }
 
-    public LauncherAccountScheduleDialog(LauncherAccountDetails acc, ScheduleObject sched)
+    public LauncherAccountScheduleDialog(LauncherAccountDetails accountDetails, ScheduleObject sched)
     {
         InitializeComponent();
         ComboBox comboBox = cbDayOfWeek;
@@ -68,7 +68,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
         // item.
         comboBox.SelectedItem = sched.DayOfWeek;
         DataContext = this;
-        _currentLauncherAccountDetails = acc;
+        _currentLauncherAccountDetails = accountDetails;
         CurrentSchedule = sched;
         StartTimeHour = sched.StartTime.Hour;
         StartTimeMinute = sched.StartTime.Minute;

@@ -111,10 +111,10 @@ namespace DORTALOR
             {
                 if (deleteTempDirs)
                 {
-                    var di = new DirectoryInfo(Constants.TempPath);
-                    di.Delete(true);
-                    var di2 = new DirectoryInfo(Constants.TempUploadPath);
-                    di2.Delete(true);
+                    var tempDir = new DirectoryInfo(Constants.TempPath);
+                    tempDir.Delete(true);
+                    var tempUploadDir = new DirectoryInfo(Constants.TempUploadPath);
+                    tempUploadDir.Delete(true);
                 }
             }
             catch (Exception) { }

@@ -23,7 +23,7 @@ public partial class MultiBoxDetailsDialog : INotifyPropertyChanged
 {
     private MultiBoxDetails _mbdetails;
 
-    private List<LauncherAccount> _las;
+    private List<LauncherAccount> _launcherAccounts;
 
     private LauncherAccount _currentAccount;
 
@@ -38,19 +38,19 @@ public partial class MultiBoxDetailsDialog : INotifyPropertyChanged
     {
     };
 
-    public MultiBoxDetailsDialog(MultiBoxDetails acc)
+    public MultiBoxDetailsDialog(MultiBoxDetails details)
     {
         InitializeComponent();
         base.DataContext = this;
-        _mbdetails = acc;
-        _originalName = acc.Name;
+        _mbdetails = details;
+        _originalName = details.Name;
         GetLauncherAccounts();
 
         // An empty AccountUID, or one with no matching account, leaves CurrentAccount null, so
         // nothing is preselected.
-        if (acc.AccountUID != "" && _las.Any((LauncherAccount s) => s.UID == acc.AccountUID))
+        if (details.AccountUID != "" && _launcherAccounts.Any((LauncherAccount s) => s.UID == details.AccountUID))
         {
-            CurrentAccount = _las.FirstOrDefault((LauncherAccount s) => s.UID == acc.AccountUID);
+            CurrentAccount = _launcherAccounts.FirstOrDefault((LauncherAccount s) => s.UID == details.AccountUID);
         }
 
         isEditing = true;
@@ -73,11 +73,11 @@ public partial class MultiBoxDetailsDialog : INotifyPropertyChanged
     {
         get
         {
-            return _las;
+            return _launcherAccounts;
         }
         set
         {
-            _las = value;
+            _launcherAccounts = value;
             RaisePropertyChanged("LauncherAccounts");
         }
     }

@@ -119,9 +119,9 @@ namespace OldDataConverter
         private System.Collections.Generic.List<int> hiddenAddons;
 
         [IgnoreDataMember]
-        private readonly string settingsPath2 = "settings.bin";
+        private readonly string settingsPath = "settings.bin";
         [IgnoreDataMember]
-        private readonly string oldSettingsPath2 = "settings.dat";
+        private readonly string oldSettingsPath = "settings.dat";
 
         private void InitializeDefaultSettings()
         {

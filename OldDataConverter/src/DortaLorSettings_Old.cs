@@ -132,12 +132,12 @@ namespace OldDataConverter
 
         public void SaveSettings()
         {
-            using Stream memFs = File.Create(settingsPath);
-            var bf2 = new BinaryFormatter();
-            bf2.Serialize(memFs, instance);
-            memFs.Flush();
-            memFs.Close();
-            memFs.Dispose();
+            using Stream fs = File.Create(settingsPath);
+            var formatter = new BinaryFormatter();
+            formatter.Serialize(fs, instance);
+            fs.Flush();
+            fs.Close();
+            fs.Dispose();
         }
 
         /// <summary>

@@ -46,9 +46,9 @@ namespace DORTALOR.Controls
                             // Example: with ActualHeight 300 and MinHeight 200, dragging the top
                             // edge down 150 is capped at 100, so Top grows by 100 and Height
                             // becomes 200.
-                            var dragDelta1 = Math.Min(e.VerticalChange, ctrl.ActualHeight - ctrl.MinHeight);
-                            Canvas.SetTop(ctrl, Canvas.GetTop(ctrl) + dragDelta1);
-                            ctrl.Height -= dragDelta1;
+                            var deltaVertical = Math.Min(e.VerticalChange, ctrl.ActualHeight - ctrl.MinHeight);
+                            Canvas.SetTop(ctrl, Canvas.GetTop(ctrl) + deltaVertical);
+                            ctrl.Height -= deltaVertical;
                             break;
                         }
                     case VerticalAlignment.Bottom:
@@ -56,8 +56,8 @@ namespace DORTALOR.Controls
                             // Negated because dragging the bottom edge down grows the unit: a
                             // change of 20 gives -20, so Height rises by 20, and upward drags are
                             // capped at ActualHeight minus MinHeight.
-                            var dragDelta1 = Math.Min(-e.VerticalChange, ctrl.ActualHeight - ctrl.MinHeight);
-                            ctrl.Height -= dragDelta1;
+                            var deltaVertical = Math.Min(-e.VerticalChange, ctrl.ActualHeight - ctrl.MinHeight);
+                            ctrl.Height -= deltaVertical;
                             break;
                         }
                 }
@@ -66,17 +66,17 @@ namespace DORTALOR.Controls
                 {
                     case HorizontalAlignment.Left:
                         {
-                            var dragDelta = Math.Min(e.HorizontalChange, ctrl.ActualWidth - ctrl.MinWidth);
-                            Canvas.SetLeft(ctrl, Canvas.GetLeft(ctrl) + dragDelta);
-                            ctrl.Width -= dragDelta;
+                            var deltaHorizontal = Math.Min(e.HorizontalChange, ctrl.ActualWidth - ctrl.MinWidth);
+                            Canvas.SetLeft(ctrl, Canvas.GetLeft(ctrl) + deltaHorizontal);
+                            ctrl.Width -= deltaHorizontal;
                             break;
                         }
                     case HorizontalAlignment.Right:
                         {
                             // Same as the bottom edge on the horizontal axis: dragging right by 30
                             // makes the delta -30 and widens the unit by 30.
-                            var dragDelta = Math.Min(-e.HorizontalChange, ctrl.ActualWidth - ctrl.MinWidth);
-                            ctrl.Width -= dragDelta;
+                            var deltaHorizontal = Math.Min(-e.HorizontalChange, ctrl.ActualWidth - ctrl.MinWidth);
+                            ctrl.Width -= deltaHorizontal;
                             break;
                         }
                 }

@@ -408,9 +408,9 @@ namespace DORTALOR.Helpers
                 //[%] [chunks All / chunk download time / File Avg Speed]
                 if (args.Length == 3)
                 {
-                    double bs = Convert.ToDouble(args[2]);
-                    fileAvgSpeeds.Add(((int)bs) * Workers);
-                    avgBytesPerSec = ((int)bs) * Workers;
+                    double bytesPerSecond = Convert.ToDouble(args[2]);
+                    fileAvgSpeeds.Add(((int)bytesPerSecond) * Workers);
+                    avgBytesPerSec = ((int)bytesPerSecond) * Workers;
                     //avoid division by zero or extreme i/o cases
                     if (fileAvgSpeeds.Count > 1)
                     {
@@ -525,8 +525,8 @@ namespace DORTALOR.Helpers
             }
             else
             {
-                string f = Path.Combine(currentBasePath, folder);
-                cmds = new string[] { "baseurl " + cdnBaseUrl + folder, "fileb " + cdnBaseUrl + folder + ".csm", "filea " + currentBasePath + "/hashes/" + folder + ".csm", "folder " + f.ToString() };
+                string folderPath = Path.Combine(currentBasePath, folder);
+                cmds = new string[] { "baseurl " + cdnBaseUrl + folder, "fileb " + cdnBaseUrl + folder + ".csm", "filea " + currentBasePath + "/hashes/" + folder + ".csm", "folder " + folderPath };
             }
 
             foreach (string cmd in cmds)
@@ -619,11 +619,11 @@ namespace DORTALOR.Helpers
             UpdatingDortalor = true;
 
             string updateUrl = cdnBaseUrl + "DortaLor";
-            string runtocdnargs = $"-u {updateUrl} -a \"{currentBasePath}/hashes/DortaLor.csm\" -b {cdnBaseUrl}DortaLor.csm -n -c upd -f \"{currentBasePath}\" -r \"{currentBasePath}/DORTALOR.exe\" -p { Process.GetCurrentProcess().Id.ToString() }";
+            string arguments = $"-u {updateUrl} -a \"{currentBasePath}/hashes/DortaLor.csm\" -b {cdnBaseUrl}DortaLor.csm -n -c upd -f \"{currentBasePath}\" -r \"{currentBasePath}/DORTALOR.exe\" -p { Process.GetCurrentProcess().Id.ToString() }";
 
             new Process()
             {
-                StartInfo = { FileName = currentBasePath + $"/{exeName}.exe", Arguments = runtocdnargs, UseShellExecute = false, CreateNoWindow = true }
+                StartInfo = { FileName = currentBasePath + $"/{exeName}.exe", Arguments = arguments, UseShellExecute = false, CreateNoWindow = true }
             }.Start();
 
             Process.GetCurrentProcess().CloseMainWindow();
@@ -681,8 +681,8 @@ namespace DORTALOR.Helpers
             {
                 SetFolder(folder, false);
 
-                var whyitfailwhenallfieldsareset = new StringBuilder();
-                int s = 0;
+                var filePaths = new StringBuilder();
+                int appended = 0;
 
                 IEnumerable<MinionFile> localFiles = flist.Where(f => { return f.RootUpdateFolder == folder; });
                 foreach (var file in localFiles)
@@ -699,17 +699,17 @@ namespace DORTALOR.Helpers
                         continue;
                     }
 
-                    whyitfailwhenallfieldsareset.Append(file.FullPath);
-                    if (s + 1 < localFiles.Count(f => !f.DeleteMe))
+                    filePaths.Append(file.FullPath);
+                    if (appended + 1 < localFiles.Count(f => !f.DeleteMe))
                     {
-                        whyitfailwhenallfieldsareset.Append("|");
+                        filePaths.Append("|");
                     }
-                    s += 1;
+                    appended += 1;
                 }
 
-                if (whyitfailwhenallfieldsareset.Length > 0)
+                if (filePaths.Length > 0)
                 {
-                    SendCommand("updatefiles " + whyitfailwhenallfieldsareset.ToString());
+                    SendCommand("updatefiles " + filePaths.ToString());
 
                     while (!UpdateDone && CurrentErrorCode == MTErrorCodes.None)
                     {
@@ -749,23 +749,23 @@ namespace DORTALOR.Helpers
             foreach (string folder in updateFolders)
             {
                 SetFolder(folder, false);
-                var whyitfailwhenallfieldsareset = new StringBuilder();
-                int s = 0;
+                var filePaths = new StringBuilder();
+                int appended = 0;
 
                 var localFiles = flist.Where(f => { return f.RootUpdateFolder == folder && f.DeleteMe; });
                 foreach (var file in localFiles)
                 {
-                    whyitfailwhenallfieldsareset.Append(file.FullPath);
-                    if (s + 1 < localFiles.Count())
+                    filePaths.Append(file.FullPath);
+                    if (appended + 1 < localFiles.Count())
                     {
-                        whyitfailwhenallfieldsareset.Append("|");
+                        filePaths.Append("|");
                     }
-                    s += 1;
+                    appended += 1;
                 }
 
-                if (whyitfailwhenallfieldsareset.Length > 0)
+                if (filePaths.Length > 0)
                 {
-                    SendCommand("deletefiles " + whyitfailwhenallfieldsareset.ToString());
+                    SendCommand("deletefiles " + filePaths.ToString());
 
                     while (!UpdateDone && CurrentErrorCode == MTErrorCodes.None)
                     {

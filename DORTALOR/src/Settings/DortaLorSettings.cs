@@ -116,9 +116,9 @@ namespace DORTALOR.Settings
         [Key(26)]
         public int UpdateWorkers { get; set; }
         [IgnoreDataMember]
-        private readonly string settingsPath2 = "settings.bin";
+        private readonly string settingsPath = "settings.bin";
         [IgnoreDataMember]
-        private readonly string oldSettingsPath2 = "settings.dat";
+        private readonly string oldSettingsPath = "settings.dat";
         [IgnoreDataMember]
         private List<int> hiddenAddons;
         /// <summary>
@@ -151,11 +151,11 @@ namespace DORTALOR.Settings
             {
                 // Conversion runs first so that a freshly converted settings.bin is the one read
                 // below.
-                if (File.Exists(oldSettingsPath2))
+                if (File.Exists(oldSettingsPath))
                 {
                     ConvertOldBinaryToMessagePack();
                 }
-                if (File.Exists(settingsPath2))
+                if (File.Exists(settingsPath))
                 {
                     // The composite resolver tries ColorMessagePackFormatter for Color values
                     // first and falls back to StandardResolver for every other type.
@@ -166,7 +166,7 @@ namespace DORTALOR.Settings
                     // Assigning DefaultOptions changes the settings for every later MessagePack
                     // call in the process, not just this one.
                     MessagePackSerializer.DefaultOptions = MessagePackSerializerOptions.Standard.WithResolver(resolver);
-                    byte[] messagePackBytes = File.ReadAllBytes(settingsPath2);
+                    byte[] messagePackBytes = File.ReadAllBytes(settingsPath);
                     // The deserialized object becomes the shared instance; the object this method
                     // runs on keeps its old values.
                     instance = MessagePackSerializer.Deserialize<DortaLorSettings>(messagePackBytes);
@@ -193,14 +193,14 @@ namespace DORTALOR.Settings
         {
             try
             {
-                if (!File.Exists(oldSettingsPath2))
+                if (!File.Exists(oldSettingsPath))
                 {
                     return;
                 }
                 // The backup is overwritten on every conversion and never deleted here, so it
                 // holds the last converted settings.dat.
-                string v3Backup = oldSettingsPath2 + ".bak";
-                File.Copy(oldSettingsPath2, v3Backup, true);
+                string backupPath = oldSettingsPath + ".bak";
+                File.Copy(oldSettingsPath, backupPath, true);
                 string converterPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DatConverter.exe");
                 if (!File.Exists(converterPath))
                 {
@@ -212,20 +212,20 @@ namespace DORTALOR.Settings
                 using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = converterPath,
-                    Arguments = $"\"{oldSettingsPath2}\" \"{settingsPath2}\"",
+                    Arguments = $"\"{oldSettingsPath}\" \"{settingsPath}\"",
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false,
                     CreateNoWindow = true
                 });
                 process.WaitForExit();
-                if (!File.Exists(settingsPath2))
+                if (!File.Exists(settingsPath))
                 {
                     LogManager.GetLogger("Main").Info("Converted settings file not found.");
                 }
                 // settings.dat is removed even when the check above found no settings.bin; the
                 // .bak copy then remains as the old data.
-                File.Delete(oldSettingsPath2);
+                File.Delete(oldSettingsPath);
                 LogManager.GetLogger("Main").Info("Successfully converted settings.dat to settings.bin.");
             }
             catch (Exception ex)
@@ -246,7 +246,7 @@ namespace DORTALOR.Settings
                 byte[] messagePackBytes = MessagePackSerializer.Serialize(instance);
                 // WriteAllBytes replaces the whole file; a failure is logged and the settings stay
                 // only in memory.
-                File.WriteAllBytes(settingsPath2, messagePackBytes);
+                File.WriteAllBytes(settingsPath, messagePackBytes);
             }
             catch (Exception ex)
             {

@@ -218,10 +218,10 @@ namespace DORTALOR.ViewModels
                 // connected or connecting unit leaves both the list and the file unchanged.
                 // SaveProfile runs while this lock is held and takes the same lock again, which
                 // works because a C# lock is reentrant on the same thread.
-                var list = MBoxList.FirstOrDefault(s => s.MBDetails.Name == unitname);
-                if (list != null && list.Status == Constants.MULTIBOXSTATUS.MBDISCONNECTED)
+                var unit = MBoxList.FirstOrDefault(s => s.MBDetails.Name == unitname);
+                if (unit != null && unit.Status == Constants.MULTIBOXSTATUS.MBDISCONNECTED)
                 {
-                    MBoxList.Remove(list);
+                    MBoxList.Remove(unit);
                     SaveProfile();
                 }
             }

@@ -90,7 +90,7 @@ namespace DORTALOR.ViewModels
 
                 // Every read, including those prompted by a new log entry or a flag change, saves
                 // all five flags to the settings.
-                SettingsChangedCommand();
+                SettingsChanged();
 
                 // The expression is compiled again on each read, then the matching entries are
                 // sorted by descending Id.
@@ -129,7 +129,7 @@ namespace DORTALOR.ViewModels
         /// Settings changed.
         /// </summary>
         [RelayCommand]
-        private void SettingsChangedCommand()
+        private void SettingsChanged()
         {
             // Copies all five flags into the app settings and saves them in one call.
             DortaLorSettings.Instance.NLogLevelAll = ShowAll;

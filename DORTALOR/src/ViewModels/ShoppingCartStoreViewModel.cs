@@ -75,8 +75,8 @@ public partial class ShoppingCartStoreViewModel : ObservableObject
             newOrder.Header.CryptoOnly = ShoppingCartItems.Any(p => p.CryptoOnly);
             newOrder.Header.Expanded = true;
 
-            var orderManager = App.ServiceProvider.GetRequiredService<OrdersViewModel>();
-            await orderManager.AddOrder(newOrder);
+            var ordersViewModel = App.ServiceProvider.GetRequiredService<OrdersViewModel>();
+            await ordersViewModel.AddOrder(newOrder);
             GoToOrderView();
         }
 

@@ -643,14 +643,14 @@ namespace DORTALOR.ViewModels
                         Settings.DortaLorSettings.Instance.ProductSettings = MinionAddonManager.Instance.getSettings(MinionProducts);
                         Settings.DortaLorSettings.Instance.SaveSettings();
                         canUpdateAll = false;
-                        var _updaterViewModel = App.ServiceProvider.GetRequiredService<UpdaterViewModel>();
+                        var updaterViewModel = App.ServiceProvider.GetRequiredService<UpdaterViewModel>();
                         // After saving, the updater checks again and the launcher refreshes its
                         // account list. The view moves to the updater page only when an update is
                         // available.
-                        await _updaterViewModel.CheckForUpdatesAsync(false);
-                        var _launcherViewModel = App.ServiceProvider.GetRequiredService<LauncherViewModel>();
-                        _launcherViewModel.RefreshLauncherAccountList();
-                        if (_updaterViewModel.IsUpdateAvailable)
+                        await updaterViewModel.CheckForUpdatesAsync(false);
+                        var launcherViewModel = App.ServiceProvider.GetRequiredService<LauncherViewModel>();
+                        launcherViewModel.RefreshLauncherAccountList();
+                        if (updaterViewModel.IsUpdateAvailable)
                         {
                             // Navigate to th updates page
                             await _navigationService.NavigateAsync("/Views/UpdaterView.xaml", "ContentFrame");
@@ -691,12 +691,12 @@ namespace DORTALOR.ViewModels
                 try
                 {
 
-                    var _updaterViewModel = App.ServiceProvider.GetRequiredService<UpdaterViewModel>();
+                    var updaterViewModel = App.ServiceProvider.GetRequiredService<UpdaterViewModel>();
                     // Navigate to th updates page
                     await _navigationService.NavigateAsync("/Views/UpdaterView.xaml", "ContentFrame");
                     // The app navigates to the updater page before the install starts. Any
                     // exception from either step is shown to the user in full.
-                    await _updaterViewModel.InstallBot(SelectedMinionProduct);
+                    await updaterViewModel.InstallBot(SelectedMinionProduct);
                 }
                 catch (Exception e)
                 {

@@ -512,19 +512,19 @@ public partial class UpdaterViewModel : ObservableObject
         }
     }
 
-    public async Task UpdateFilesAsync(UpdateEntryModel ul)
+    public async Task UpdateFilesAsync(UpdateEntryModel entry)
     {
-        // ul.ID indexes PatcherURLs, so it must be a product ID that it contains. The target is
+        // entry.ID indexes PatcherURLs, so it must be a product ID that it contains. The target is
         // the product's own folder (product.Settings.Path), where the check compared the files.
-        var patchUrl = ConstantsPatcher.PatcherURLs[ul.ID];
-        string fullpath = _storeViewModel.MinionProducts.First(p => p.Id == ul.ID).Settings.Path;
+        var patchUrl = ConstantsPatcher.PatcherURLs[entry.ID];
+        string fullpath = _storeViewModel.MinionProducts.First(p => p.Id == entry.ID).Settings.Path;
 
 
         // The success flag stays false while files download, and files marked Ignore are left out.
         // If DownloadFilesAsync throws, the flag stays false, so the next UpdateBotFilesAsync
         // clears all hashes and compares every file again.
         DortaLorSettings.Instance.UpdateWasSuccesfull = false;
-        await UpdateHelper.DownloadFilesAsync(ul.ChangedFiles.Where(f => f.Ignore == false).ToList(), patchUrl, fullpath);
+        await UpdateHelper.DownloadFilesAsync(entry.ChangedFiles.Where(f => f.Ignore == false).ToList(), patchUrl, fullpath);
         DortaLorSettings.Instance.UpdateWasSuccesfull = true;
     }
 

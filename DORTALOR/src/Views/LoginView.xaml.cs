@@ -145,12 +145,12 @@ namespace DORTALOR.Views
             // Reads ModernFrame's non-public history field by reflection and empties it, leaving
             // no earlier pages to go back to; if the field is absent or is not a Stack<Uri>, this
             // step is skipped.
-            FieldInfo piHistory = typeof(ModernFrame).GetField("history",
+            FieldInfo historyField = typeof(ModernFrame).GetField("history",
                 System.Reflection.BindingFlags.NonPublic |
                 System.Reflection.BindingFlags.Instance);
-            if (piHistory != null)
+            if (historyField != null)
             {
-                Stack<Uri> navigationHistory = piHistory.GetValue(e.Frame) as Stack<Uri>;
+                Stack<Uri> navigationHistory = historyField.GetValue(e.Frame) as Stack<Uri>;
                 navigationHistory?.Clear();
             }
             _loginViewModel.UpdateVisibilityBools();
@@ -180,9 +180,9 @@ namespace DORTALOR.Views
             // call.
             DortaLorSettings.Instance.Username = login;
 
-            // Task.Run with a lambda that returns a task unwraps it, so slowTask completes with
+            // Task.Run with a lambda that returns a task unwraps it, so loginTask completes with
             // the login's own MinionLoginResult.
-            var slowTask = Task.Run(() =>
+            var loginTask = Task.Run(() =>
             {
                 return MinionAddonManager.Instance.DoLoginAsync(login, password);
             });
@@ -190,11 +190,11 @@ namespace DORTALOR.Views
             brdResult.Visibility = Visibility.Visible;
             lblResult.Content = Languages.LoginInProgress;
 
-            await slowTask;
+            await loginTask;
 
             // Handle Login success
-            MinionLoginResult result = slowTask.Result;
-            // slowTask has already completed, so Result does not block. A null result wipes all
+            MinionLoginResult result = loginTask.Result;
+            // loginTask has already completed, so Result does not block. A null result wipes all
             // saved credentials and saves the empty values, which stops auto-login on the next
             // start.
             if (result == null)

@@ -44,11 +44,11 @@ public partial class StoreView : Page, FirstFloor.ModernUI.Windows.IContent
         if (viewModel != null)
         {
             // Each page instance subscribes once, in its constructor.
-            viewModel.NavigatedCategories.CollectionChanged += CurrentCategories_CollectionChanged;
+            viewModel.NavigatedCategories.CollectionChanged += NavigatedCategories_CollectionChanged;
         }
     }
     
-    private void CurrentCategories_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    private void NavigatedCategories_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         // Goes on if DataContext isn't a StoreViewModel; only an explicit false flag skips the
         // animation.
@@ -115,11 +115,11 @@ public partial class StoreView : Page, FirstFloor.ModernUI.Windows.IContent
     {
         App.ServiceProvider.GetRequiredService<AddonDetailViewModel>().SelectedAddon = null;
 
-        StoreViewModel vw = App.ServiceProvider.GetRequiredService<StoreViewModel>();
+        StoreViewModel storeViewModel = App.ServiceProvider.GetRequiredService<StoreViewModel>();
         // A null collection doesn't compare equal to zero, so it isn't reset.
-        if (vw.NavigatedCategories?.Count == 0)
+        if (storeViewModel.NavigatedCategories?.Count == 0)
         {
-            vw.ResetCategories();
+            storeViewModel.ResetCategories();
         }
 
         if (!DortaLorSettings.Instance.ReadStoreInfo)
