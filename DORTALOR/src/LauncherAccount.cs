@@ -880,7 +880,7 @@ public class LauncherAccount : ObservableObject
                 {
                     if (product.ExepathOk && product.LocalPathOk)
                     {
-                        if (GamePass.Length == 0 || GamePass.Length == 0)
+                        if (GamePass.Length == 0)
                         {
                             if (Status != GameStatus.GSNONE)
                             {

@@ -149,8 +149,8 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
         // and password boxes red, even when only the product is missing.
         if (CurrentLauncherAccount.Keycode.Length == 0 || CurrentLauncherAccount.KeyPass.Length == 0 || CurrentLauncherAccount.ProductID == 0)
         {
-            lblMinionKeycode.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 00, 0));
-            lblMinionPW.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 00, 0));
+            lblMinionKeycode.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
+            lblMinionPW.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
             return false;
         }
         else
@@ -174,8 +174,8 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
         if (CurrentLauncherAccount.PathToExe == "" || CurrentLauncherAccount.PathToExe.Length == 0 || !Directory.Exists(CurrentLauncherAccount.PathToExe.Replace(Path.GetFileName(CurrentLauncherAccount.PathToExe), "")) || !File.Exists(CurrentLauncherAccount.PathToExe))
         {
             expSettings.IsExpanded = true;
-            btnSelExe.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 00, 0));
-            txbGameExePath.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 00, 0));
+            btnSelExe.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
+            txbGameExePath.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
             return false;
         }
         btnSelExe.BorderBrush = this.Resources["InputBorder"] as SolidColorBrush;
@@ -448,7 +448,7 @@ public partial class LauncherAccountDetails : UserControl, INotifyPropertyChange
         }
         else
         {
-            cbAvailableProducts.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 00, 0));
+            cbAvailableProducts.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
             return;
         }
     }

@@ -72,9 +72,9 @@ public partial class LauncherAccountIPDialog : INotifyPropertyChanged
 
     private bool IPValid()
     {
-        if (!(CurrentIP.IPAddress != "") || CurrentIP.IPAddress.Length == 0 || !global::System.Text.RegularExpressions.Regex.Match(CurrentIP.IPAddress, "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9\u200C\u200B]{2}|2[0-4][0-9]|25[0-5])$", global::System.Text.RegularExpressions.RegexOptions.IgnoreCase | global::System.Text.RegularExpressions.RegexOptions.Singleline).Success)
+        if (CurrentIP.IPAddress == "" || CurrentIP.IPAddress.Length == 0 || !System.Text.RegularExpressions.Regex.Match(CurrentIP.IPAddress, "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9\u200C\u200B]{2}|2[0-4][0-9]|25[0-5])$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Success)
         {
-            txbAllowedIPs.BorderBrush = new SolidColorBrush(global::System.Windows.Media.Color.FromRgb(byte.MaxValue, 0, 0));
+            txbAllowedIPs.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
             return false;
         }
 
@@ -105,7 +105,7 @@ public partial class LauncherAccountIPDialog : INotifyPropertyChanged
 
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 
@@ -113,7 +113,7 @@ public partial class LauncherAccountIPDialog : INotifyPropertyChanged
     {
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 
@@ -134,7 +134,7 @@ public partial class LauncherAccountIPDialog : INotifyPropertyChanged
 
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 

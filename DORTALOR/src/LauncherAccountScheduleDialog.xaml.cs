@@ -46,8 +46,8 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
         InitializeComponent();
         // Enum.GetValues lists the days in value order with Sunday first, so SelectedIndex 0 below
         // picks Sunday.
-        cbDayOfWeek.ItemsSource = (from DayOfWeek day in Enum.GetValues(typeof(DayOfWeek))
-                                   select day).Cast<DayOfWeek>();
+        cbDayOfWeek.ItemsSource = from DayOfWeek day in Enum.GetValues(typeof(DayOfWeek))
+                                  select day;
         DataContext = this;
         _currentLauncherAccountDetails = accountDetails;
         // A new schedule starts as running every day, which checks cbxRunEveryday through its
@@ -61,12 +61,11 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
     public LauncherAccountScheduleDialog(LauncherAccountDetails accountDetails, ScheduleObject sched)
     {
         InitializeComponent();
-        ComboBox comboBox = cbDayOfWeek;
-        comboBox.ItemsSource = from DayOfWeek day in Enum.GetValues(typeof(DayOfWeek))
-                               select day;
+        cbDayOfWeek.ItemsSource = from DayOfWeek day in Enum.GetValues(typeof(DayOfWeek))
+                                  select day;
         // The combo holds DayOfWeek values, so selecting by the stored value finds the matching
         // item.
-        comboBox.SelectedItem = sched.DayOfWeek;
+        cbDayOfWeek.SelectedItem = sched.DayOfWeek;
         DataContext = this;
         _currentLauncherAccountDetails = accountDetails;
         CurrentSchedule = sched;
@@ -127,14 +126,14 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
             if (!int.TryParse(StartTimeHour.ToString(), out var _) || StartTimeHour < 0 || StartTimeHour > 23)
             {
                 StartTimeHour = 0;
-                cbHour.BorderBrush = new SolidColorBrush(global::System.Windows.Media.Color.FromRgb(byte.MaxValue, 0, 0));
+                cbHour.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
                 return false;
             }
 
             if (!int.TryParse(StartTimeMinute.ToString(), out var _) || StartTimeMinute < 0 || StartTimeMinute > 59)
             {
                 StartTimeMinute = 0;
-                cbMinute.BorderBrush = new SolidColorBrush(global::System.Windows.Media.Color.FromRgb(byte.MaxValue, 0, 0));
+                cbMinute.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
                 return false;
             }
 
@@ -143,14 +142,14 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
             CurrentSchedule.StartTime = new DateTime(2000, 1, 1, StartTimeHour, StartTimeMinute, 0);
             if (CurrentSchedule.Duration < 0)
             {
-                txbDuration.BorderBrush = new SolidColorBrush(global::System.Windows.Media.Color.FromRgb(byte.MaxValue, 0, 0));
+                txbDuration.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
                 return false;
             }
 
             // A day must be selected unless the schedule runs every day.
             if (cbDayOfWeek.SelectedIndex == -1 && cbxRunEveryday.IsChecked == false)
             {
-                cbDayOfWeek.BorderBrush = new SolidColorBrush(global::System.Windows.Media.Color.FromRgb(byte.MaxValue, 0, 0));
+                cbDayOfWeek.BorderBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
                 return false;
             }
 
@@ -194,7 +193,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
 
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 
@@ -202,7 +201,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
     {
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 
@@ -221,7 +220,7 @@ public partial class LauncherAccountScheduleDialog : INotifyPropertyChanged
 
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 

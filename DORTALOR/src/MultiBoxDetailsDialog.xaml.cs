@@ -145,7 +145,7 @@ public partial class MultiBoxDetailsDialog : INotifyPropertyChanged
     {
         if (base.Parent is ModernDialog)
         {
-            ((ModernDialog)(object)base.Parent).Close();
+            ((ModernDialog)base.Parent).Close();
         }
     }
 

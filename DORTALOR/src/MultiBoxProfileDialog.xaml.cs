@@ -61,7 +61,7 @@ public partial class MultiBoxProfileDialog : UserControl
     private void btnMBSave_Click(object sender, RoutedEventArgs e)
     {
         // Only a new, non-empty name reaches AddProfile; every other case just closes the dialog.
-        if (!(ProfileName != "") || ProfileName.Length <= 0 || IsEditing)
+        if (ProfileName == "" || ProfileName.Length <= 0 || IsEditing)
         {
             CloseDialog();
             return;
@@ -80,7 +80,7 @@ public partial class MultiBoxProfileDialog : UserControl
     {
         if (base.Parent is FirstFloor.ModernUI.Windows.Controls.ModernDialog)
         {
-            ((FirstFloor.ModernUI.Windows.Controls.ModernDialog)(object)base.Parent).Close();
+            ((FirstFloor.ModernUI.Windows.Controls.ModernDialog)base.Parent).Close();
         }
     }
 }

@@ -8,7 +8,6 @@
 using System;
 using System.IO;
 using System.Windows.Controls;
-using System.Windows.Data;
 using FirstFloor.ModernUI.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using DORTALOR.Api;
@@ -41,7 +40,7 @@ namespace DORTALOR.Controls
                         dialog.Description = DORTALOR.Core.Resources.Languages.Resources.SelectMinionBotFolder + " " + tmpProduct.Name;
                         dialog.ShowNewFolderButton = false;
                         if( Directory.Exists(defaultBotFolder))
-                            dialog.InitialDirectory = Path.GetFullPath(@defaultBotFolder);
+                            dialog.InitialDirectory = Path.GetFullPath(defaultBotFolder);
                         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
                             // A folder is accepted only if it contains a LuaMods subfolder;
@@ -49,8 +48,7 @@ namespace DORTALOR.Controls
                             // saved.
                             if (Directory.Exists(Path.Combine(dialog.SelectedPath, "LuaMods")))
                             {
-                                string path = dialog.SelectedPath;
-                                tmpProduct.Settings.Path = path;
+                                tmpProduct.Settings.Path = dialog.SelectedPath;
                                 // ProductSettings is regenerated from every product held by
                                 // StoreViewModel, not just this one, and written out before the
                                 // add-ons are reloaded from the new path.
@@ -59,10 +57,10 @@ namespace DORTALOR.Controls
                                 tmpProduct.PopulateLocalAddons();
 
                                 App.ServiceProvider.GetRequiredService< LauncherViewModel>().RefreshLauncherAccountList();
-                                ((CollectionView)lstProdPaths.Items).Refresh();
+                                lstProdPaths.Items.Refresh();
                             }
                             else
-                                ModernDialog.ShowMessage(dialog.SelectedPath + "\n " + DORTALOR.Core.Resources.Languages.Resources.NoValidMinionBotFolder+"", "Error", System.Windows.MessageBoxButton.OK);
+                                ModernDialog.ShowMessage(dialog.SelectedPath + "\n " + DORTALOR.Core.Resources.Languages.Resources.NoValidMinionBotFolder, "Error", System.Windows.MessageBoxButton.OK);
                         }
                     }
                     catch(Exception ex) {
@@ -93,7 +91,7 @@ namespace DORTALOR.Controls
                         tmpProduct.PopulateLocalAddons();
 
                         App.ServiceProvider.GetRequiredService<LauncherViewModel>().RefreshLauncherAccountList();
-                        ((CollectionView)lstProdPaths.Items).Refresh();
+                        lstProdPaths.Items.Refresh();
                     }
                     catch (Exception ex)
                     {

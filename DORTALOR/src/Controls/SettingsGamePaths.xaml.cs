@@ -59,8 +59,7 @@ namespace DORTALOR.Controls
                             // otherwise one of the error messages below states what was expected.
                             if (CorrectExeSelected(dc, dialog.FileName))
                             { 
-                                var exePath = dialog.FileName;
-                                dc.Settings.ExePath = exePath;
+                                dc.Settings.ExePath = dialog.FileName;
                                 // ProductSettings is reassigned from what getSettings returns for
                                 // the store's whole product list. This happens before SaveSettings
                                 // so that the save works from the updated products.
@@ -182,8 +181,7 @@ namespace DORTALOR.Controls
                 {
                     try
                     {
-                        var exePath = "";
-                        dc.Settings.ExePath = exePath;
+                        dc.Settings.ExePath = "";
                         DortaLorSettings.Instance.ProductSettings = MinionAddonManager.Instance.getSettings(App.ServiceProvider.GetRequiredService<StoreViewModel>().MinionProducts);
                         DortaLorSettings.Instance.SaveSettings();
                         App.ServiceProvider.GetRequiredService<LauncherViewModel>().RefreshLauncherAccountList();

@@ -390,7 +390,7 @@ namespace DORTALOR.Helpers
                 UpdatedFilesEventArgs ev = new UpdatedFilesEventArgs();
                 ev.TotalFiles = totalFilesToUpdate;
                 ev.UpdateFinished = DateTime.Now;
-                ev.CompletedFiles = updatedFiles.ToList<MinionFile>();
+                ev.CompletedFiles = updatedFiles.ToList();
                 ev.UpdateDuration = updateTime.ElapsedMilliseconds;
                 ev.AverageBytesPerSecond = avgBytesPerSec;
                 OnFileDownloadFinished(ev);
@@ -493,9 +493,7 @@ namespace DORTALOR.Helpers
         /// </summary>
         public void ClearCurrentFolderHash()
         {
-            string hashPath = "";
-
-            hashPath = currentBasePath + "/hashes/" + currentBaseFolder + ".csm";
+            string hashPath = currentBasePath + "/hashes/" + currentBaseFolder + ".csm";
 
             if (File.Exists(hashPath))
             {

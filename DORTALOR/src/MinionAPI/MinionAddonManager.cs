@@ -248,8 +248,7 @@ namespace MinionAPI
 
         public async Task<List<MinionProduct>> RetrieveProductListAsync()
         {
-            var products = await minionService.GetMinionProductsAsync();
-            return products;
+            return await minionService.GetMinionProductsAsync();
         }
 
         /// <summary>

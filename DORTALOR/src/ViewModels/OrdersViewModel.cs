@@ -182,8 +182,7 @@ namespace DORTALOR.ViewModels
         private void CancelRefresh(OrderSummaryModel order)
         {
             order.Header.OrderProcessing = false;
-            DateTime time;
-            ordersProcessing.TryRemove(order.Header.OrderId, out time);
+            ordersProcessing.TryRemove(order.Header.OrderId, out _);
         }
 
         [RelayCommand]

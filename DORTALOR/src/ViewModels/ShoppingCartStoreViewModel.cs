@@ -113,8 +113,7 @@ public partial class ShoppingCartStoreViewModel : ObservableObject
     public void AddAddonToCart(MinionAddon addon)
     {
         if (IsAddonInCart(addon.AddonUUid)) return;
-        var e = new ShoppingCartItem(addon);
-        ShoppingCartItems.Add(e);
+        ShoppingCartItems.Add(new ShoppingCartItem(addon));
     }
 
     public void AddProductKeyToCart(ProductKey productKey)

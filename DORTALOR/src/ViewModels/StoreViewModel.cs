@@ -273,13 +273,11 @@ namespace DORTALOR.ViewModels
                 // addon 42 lists before addon 17.
                 if (FilterViewModel.SelectedSort == Resources.Newest)
                 {
-                    var temmp = listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderByDescending(p => p.Id);
-                    return (temmp ?? Enumerable.Empty<MinionAddon>());
+                    return listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderByDescending(p => p.Id) ?? Enumerable.Empty<MinionAddon>();
                 }
                 else if (FilterViewModel.SelectedSort == Resources.Name)
                 {
-                    var temmp = listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderBy(p => p.Name);
-                    return (temmp ?? Enumerable.Empty<MinionAddon>());
+                    return listWithoutUnownedUpgrades?.Where(filter.Compile()).OrderBy(p => p.Name) ?? Enumerable.Empty<MinionAddon>();
                 }
                 // A sort value other than Newest or Name yields an empty list, not an unsorted
                 // one.
