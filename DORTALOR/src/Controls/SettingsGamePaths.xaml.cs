@@ -76,11 +76,11 @@ namespace DORTALOR.Controls
                                 // CorrectExeSelected always returns false for them.
                                 switch (dc.Id)
                                 {
-                                    case 7: //gw2
+                                    case (int)ProductEnum.GW2:
                                         ModernDialog.ShowMessage(dialog.FileName + " " + DORTALOR.Core.Resources.Languages.Resources.IsWrong + Environment.NewLine +
                                                                        " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathGW264, "Error", MessageBoxButton.OK);
                                         break;
-                                    case 8: //ffxiv
+                                    case (int)ProductEnum.FFXIV:
                                         // For id 8 the message depends on whether a dx11
                                         // executable sits where IsFFChina finds the sibling sdo
                                         // folder.
@@ -93,7 +93,7 @@ namespace DORTALOR.Controls
                                             ModernDialog.ShowMessage(dialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathFFXIV64, "Error", MessageBoxButton.OK);
                                         }
                                         break;
-                                    case 9: //eso
+                                    case (int)ProductEnum.ESO:
                                         ModernDialog.ShowMessage(dialog.FileName + DORTALOR.Core.Resources.Languages.Resources.IsWrong + Environment.NewLine + " " + DORTALOR.Core.Resources.Languages.Resources.SelectExePathESO, "Error", MessageBoxButton.OK);
                                         break;
                                 }
@@ -114,13 +114,13 @@ namespace DORTALOR.Controls
         {
             switch (p.Id)
             {
-                case 7:
+                case (int)ProductEnum.GW2:
                     if (filename.Contains("Gw2-64"))
                     {
                         return true;
                     }
                     break;
-                case 8:
+                case (int)ProductEnum.FFXIV:
                     // Id 8 trace: C:\G\game\ffxiv_dx11.exe with no C:\G\sdo folder returns true.
                     // The same file with C:\G\sdo present returns false at once. A path without
                     // ffxiv_dx11 falls through to the launcher check below.
@@ -144,7 +144,7 @@ namespace DORTALOR.Controls
                         return true;
                     }
                     break;
-                case 9:
+                case (int)ProductEnum.ESO:
                     if (filename.Contains("eso64"))
                     {
                         return true;

@@ -189,11 +189,11 @@ namespace MinionAPI
         {
             if (!string.IsNullOrEmpty(Constants.StubUrl))
                 return Constants.StubUrl;
-            if (DortaLorSettings.Instance.Region == 1)
+            if (DortaLorSettings.Instance.Region == (int)Constants.MinionRegion.HONGKONG)
                 return "https://hk.api.service.example";
             else if (DortaLorSettings.Instance.Region == 3)
                 return "https://asia.api.service.example";
-            else if (DortaLorSettings.Instance.Region == 0)
+            else if (DortaLorSettings.Instance.Region == (int)Constants.MinionRegion.EU)
                 return "https://api.service.example";
             else
                 return "https://us.api.service.example";
@@ -591,15 +591,15 @@ namespace MinionAPI
                     case "2":
                     case "3":
                     case "4":
-                    case "5": orderItem.Icon = await minionService.GetProductIconAsync(7, "GW2 Minion 64"); break;
+                    case "5": orderItem.Icon = await minionService.GetProductIconAsync((int)ProductEnum.GW2, "GW2 Minion 64"); break;
                     case "58":
                     case "59":
                     case "62":
                     case "6":
                     case "7":
                     case "8":
-                    case "9": orderItem.Icon = await minionService.GetProductIconAsync(8, "FFXIV Minion"); break;
-                    case "64": orderItem.Icon = await minionService.GetProductIconAsync(9, "ESO Minion"); break;
+                    case "9": orderItem.Icon = await minionService.GetProductIconAsync((int)ProductEnum.FFXIV, "FFXIV Minion"); break;
+                    case "64": orderItem.Icon = await minionService.GetProductIconAsync((int)ProductEnum.ESO, "ESO Minion"); break;
                     default: orderItem.Icon = await minionService.GetAddonIconAsync(orderItem.ProductId); break;
                 }
             }));
